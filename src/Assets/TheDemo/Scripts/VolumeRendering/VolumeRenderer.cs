@@ -1,0 +1,28 @@
+using Assets.TheDemo.Scripts.CellularAutomata;
+using UnityEngine;
+
+namespace Assets.TheDemo.Scripts.VolumeRendering
+{
+    public class VolumeRenderer : MonoBehaviour
+    {
+        [SerializeField] private RenderVolumeProvider _dataProvider;
+        private Renderer _renderer;
+        private void Update()
+        {
+            // The texture is bound only once, when the renderer is first found. Later changes to
+            // the volume texture are not rebound.
+            if(_renderer == null)
+            {
+                _renderer=GetComponent<Renderer>();
+                if(_renderer == null)
+                {
+                    return;
+                }
+
+                // This sets the texture on sharedMaterial, so it affects every renderer that uses
+                // that material.
+                _renderer.sharedMaterial.SetTexture("_VolumeTex", _dataProvider.GetVolumeInfo().VolumeTexture);
+            }
+        }
+    }
+}
