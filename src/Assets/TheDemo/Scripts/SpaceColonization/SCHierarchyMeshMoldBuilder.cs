@@ -8,6 +8,7 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
     /// Uses every mesh under a hierarchy as a mould, scattering attractors across the surfaces of
     /// each one.
     /// </summary>
+    [Serializable]
     public class SCHierarchyMeshMoldBuilder : SpaceColonizationSystem
     {
         [Tooltip("Root for hierarchy. Will go through all meshes inside this hierarchy and use them as source for attractors")]

@@ -8,6 +8,7 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
     /// Scatters attractors over one mesh in its local space and starts growth on a horizontal slice
     /// near its base.
     /// </summary>
+    [Serializable]
     public class SCMeshMoldBuilder : SpaceColonizationSystem
     {
         [SerializeField]

@@ -11,7 +11,7 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
     /// </summary>
     public class SpaceColonizationBehaviour : MonoBehaviour, IProceduralBranchGraphProvider
     {
-        [SerializeField] private SpaceColonizationSystem _system;
+        [SerializeReference] private SpaceColonizationSystem _system;
 
         [SerializeField] private bool _autoSimulate;
 
