@@ -48,7 +48,7 @@ namespace Velocity.MeshGenerator
                 float sidePos = Vector3.Dot(local, side);
                 // Theta is not clamped, so vertices past Distance keep bending beyond Degrees.
                 float theta = axisPos / settings.Distance * angle;
-                Vector3 bent = direction * ((radius + directionPos) * (Mathf.Cos(theta) - 1f))
+                Vector3 bent = direction * ((radius + directionPos) * Mathf.Cos(theta) - radius)
                                + axis * ((radius + directionPos) * Mathf.Sin(theta))
                                + side * sidePos;
                 // Normals are not rotated here and keep their pre-bend direction.
