@@ -130,6 +130,16 @@ namespace Assets.Code.ProceduralStructures
             Release();
         }
 
+        private void Update()
+        {
+            // A refresh queued by OnValidate is done here, outside that callback.
+            if (!_refreshQueued)
+                return;
+
+            _refreshQueued = false;
+            Refresh();
+        }
+
         /// <summary>
         /// When no source is assigned, the first component on this GameObject that implements the
         /// provider interface is adopted and stored for later calls. If the provider fails, the

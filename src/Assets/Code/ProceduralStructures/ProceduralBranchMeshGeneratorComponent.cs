@@ -145,6 +145,13 @@ namespace Assets.Code.ProceduralStructures
 
         private void Update()
         {
+            // A refresh queued by OnValidate is done here, outside that callback.
+            if (_refreshQueued)
+            {
+                _refreshQueued = false;
+                GenerateMesh();
+            }
+
             if (!_animateGrowth || !TryGetGraph(out ProceduralBranchGraph graph))
             {
                 return;
@@ -175,9 +182,9 @@ namespace Assets.Code.ProceduralStructures
 
             if (_graphSource == null)
             {
-                // GetComponent<MonoBehaviour> may return any script, so the lookup falls back to a
-                // scan for a provider.
-                _graphSource = GetComponent<MonoBehaviour>();
+                // Only a provider is kept, so a provider added later is still found; the scan
+                // below is the fallback.
+                _graphSource = GetComponent<IProceduralBranchGraphProvider>() as MonoBehaviour;
 
                 if (_graphSource is not IProceduralBranchGraphProvider)
                 {

@@ -1,3 +1,4 @@
+using Assets.Code.VFX;
 using EasyButtons;
 using UnityEngine;
 
@@ -8,6 +9,7 @@ namespace Assets.Code.ProceduralStructures
         [SerializeField] private MonoBehaviour _graphSource;
         [SerializeField] private ProceduralStructureAsset _targetAsset;
         [SerializeField] private string _newAssetPath = "Assets/Generated/ProceduralStructures/ProceduralStructure.asset";
+        [SerializeField] private ProceduralBranchVFXDataAsset _vfxDataAsset;
 
         public ProceduralStructureAsset TargetAsset => _targetAsset;
 
@@ -25,11 +27,58 @@ namespace Assets.Code.ProceduralStructures
         [Button]
         public void SaveToAssignedOrCreateAsset()
         {
+            if (_targetAsset == null)
+            {
+                SaveToNewAsset();
+                return;
+            }
+
+            Save(_targetAsset);
         }
 
+        /// <summary>
+        /// Creates the asset at _newAssetPath (replacing any asset there) and makes it the target.
+        /// </summary>
         [Button]
         public void SaveToNewAsset()
         {
+            var asset = ScriptableObject.CreateInstance<ProceduralStructureAsset>();
+            if (!Save(asset))
+            {
+                return;
+            }
+
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(_newAssetPath));
+            UnityEditor.AssetDatabase.CreateAsset(asset, _newAssetPath);
+            _targetAsset = asset;
+        }
+
+        /// <summary>
+        /// Copies the provider's graph into the asset and, when a VFX data asset is assigned,
+        /// rebuilds its connections from that asset.
+        /// </summary>
+        private bool Save(ProceduralStructureAsset asset)
+        {
+            if (!TryResolveProvider(out var provider) || !provider.TryGetBranchGraph(out var graph))
+            {
+                Debug.LogWarning("ProceduralStructureAssetExporterComponent: no branch graph to save");
+                return false;
+            }
+
+            ProceduralStructureCloneUtility.CopyBranchGraph(graph, asset);
+            UnityEditor.EditorUtility.SetDirty(asset);
+
+            if (_vfxDataAsset != null)
+            {
+                _vfxDataAsset.SetData(
+                    ProceduralBranchVFXDataAssetBuilder.BuildConnections(asset),
+                    asset,
+                    ProceduralBranchVFXDataAssetBuilder.GetSourceNodeCount(asset),
+                    ProceduralBranchVFXDataAssetBuilder.GetSourceMaxGenerationStep(asset));
+                UnityEditor.EditorUtility.SetDirty(_vfxDataAsset);
+            }
+
+            return true;
         }
 
         /// <summary>

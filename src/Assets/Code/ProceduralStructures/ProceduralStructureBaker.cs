@@ -192,9 +192,8 @@ namespace Assets.Code.ProceduralStructures
                 {
                     ProceduralBranchStrand strand = BuildStrand(graph, strandSet.Strands.Count, nodeIndex, childIndex);
                     strandSet.Strands.Add(strand);
-                    // The map is keyed by the first node after the strand's start, not by the
-                    // start node itself.
-                    strandByStartNode[childIndex] = strand.StrandIndex;
+                    // The map is keyed by the strand's end node, where its child strands start.
+                    strandByStartNode[strand.EndNodeIndex] = strand.StrandIndex;
                 }
             }
 

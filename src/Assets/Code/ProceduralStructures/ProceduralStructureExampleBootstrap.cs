@@ -43,8 +43,8 @@ namespace Assets.Code.ProceduralStructures
         /// </summary>
         private readonly List<GameObject> _spawnedObjects = new();
         /// <summary>
-        /// Set by QueueRebuild. Nothing shown here reads it or clears it, so once it is set, later
-        /// queue requests return early.
+        /// Set by QueueRebuild; Update clears it and rebuilds once, so repeated requests within a
+        /// frame add nothing.
         /// </summary>
         private bool _rebuildQueued;
 
@@ -63,18 +63,27 @@ namespace Assets.Code.ProceduralStructures
             BuildExampleNow();
         }
 
+        private void Update()
+        {
+            if (!_rebuildQueued)
+            {
+                return;
+            }
+
+            _rebuildQueued = false;
+            BuildExampleNow();
+        }
+
         private void BuildSpaceColonizationExample()
         {
             var branchObject = CreateBranchObject("SpaceColonizationGraph", new Vector3(-4.5f, 0f, 0f));
             var provider = branchObject.AddComponent<ProceduralExampleSpaceColonizationGraphProviderComponent>();
-            // The seed is fixed so each rebuild grows the same tree. The bounds span y from -0.5
-            // to 4.5 around the root at the origin.
+            // The bounds span y from -0.5 to 4.5 around the root at the origin.
             provider.Configure(
                 rootPosition: Vector3.zero,
-                worldBounds: new Bounds(new Vector3(0f, 2f, 0f), new Vector3(8f, 5f, 8f)),
+                bounds: new Bounds(new Vector3(0f, 2f, 0f), new Vector3(8f, 5f, 8f)),
                 simulationSteps: _spaceColonizationSimulationSteps,
-                attractorCount: _spaceColonizationAttractorCount,
-                deterministicSeed: true,
+                numAttractors: _spaceColonizationAttractorCount,
                 widthSettings: CreatePreviewWidthSettings(4.5f, 0.08f));
             // The graph must exist before FinalizeBranchObject builds the mesh from it.
             provider.RebuildGraph();
@@ -107,7 +116,6 @@ namespace Assets.Code.ProceduralStructures
                     Angle = 25f,
                     Length = 0.35f
                 },
-                deterministicSeed: true,
                 widthSettings: CreatePreviewWidthSettings(4f, 0.06f));
             provider.RebuildGraph();
 
