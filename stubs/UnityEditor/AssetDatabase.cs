@@ -10,6 +10,11 @@ namespace UnityEditor
     {
         internal static readonly Dictionary<UnityEngine.Object, string> s_Paths = new();
 
+        static AssetDatabase()
+        {
+            UnityEngine.EngineLoop.SceneReset += () => s_Paths.Clear();
+        }
+
         private static readonly JsonSerializerOptions s_Json = new()
         {
             IncludeFields = true,
