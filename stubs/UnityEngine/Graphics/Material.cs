@@ -1,0 +1,54 @@
+// Stand-in for Unity's Material (UnityEngine): keeps the shader and the values set on it by name.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public partial class Material : Object
+    {
+        private readonly SortedDictionary<string, object> _values = new SortedDictionary<string, object>(System.StringComparer.Ordinal);
+
+        public Material(Shader shader)
+        {
+            this.shader = shader;
+            name = shader != null ? shader.name : "";
+        }
+
+        public Shader shader { get; set; }
+
+        public Color color
+        {
+            get => GetValue("_Color", Color.white);
+            set => _values["_Color"] = value;
+        }
+
+        /// <summary>The placeholder shaders declare nothing, so a property exists once a value was set for it.</summary>
+        public bool HasProperty(string name) => _values.ContainsKey(name);
+
+        public void SetFloat(string name, float value) => _values[name] = value;
+        public void SetFloat(int nameID, float value) => _values[Shader.IdToName(nameID)] = value;
+        public void SetInt(string name, int value) => _values[name] = value;
+        public void SetInt(int nameID, int value) => _values[Shader.IdToName(nameID)] = value;
+        public void SetColor(string name, Color value) => _values[name] = value;
+        public void SetColor(int nameID, Color value) => _values[Shader.IdToName(nameID)] = value;
+        public void SetVector(string name, Vector4 value) => _values[name] = value;
+        public void SetVector(int nameID, Vector4 value) => _values[Shader.IdToName(nameID)] = value;
+        public void SetTexture(string name, Texture value) => _values[name] = value;
+        public void SetTexture(int nameID, Texture value) => _values[Shader.IdToName(nameID)] = value;
+
+        public float GetFloat(string name) => GetValue(name, 0f);
+
+        private T GetValue<T>(string name, T fallback) => _values.TryGetValue(name, out var value) && value is T typed ? typed : fallback;
+
+        public override string ToString() =>
+            $"Material '{name}' {{{string.Join(", ", _values.Select(p => $"{p.Key}={FormatValue(p.Value)}"))}}}";
+
+        internal static string FormatValue(object value) => value switch
+        {
+            null => "null",
+            float f => f.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture),
+            Object o => o == null ? "null" : $"'{o.name}'",
+            _ => value.ToString()
+        };
+    }
+}

@@ -1,0 +1,128 @@
+// Stand-in for Unity's RenderTexture (UnityEngine): keeps its size, format, dimension and flags; Create/Release record the GPU side.
+using UnityEngine.Experimental.Rendering;
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    public partial class RenderTexture : Texture
+    {
+        private RenderTextureDescriptor _descriptor;
+        private bool _created;
+
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+        {
+            _descriptor = new RenderTextureDescriptor
+            {
+                width = width,
+                height = height,
+                depthBufferBits = depth,
+                colorFormat = format,
+                dimension = TextureDimension.Tex2D,
+                volumeDepth = 1,
+                msaaSamples = 1,
+                autoGenerateMips = true
+            };
+        }
+
+        public RenderTexture(RenderTextureDescriptor desc)
+        {
+            _descriptor = desc;
+        }
+
+        public RenderTexture(int width, int height, int depth, DefaultFormat format)
+            : this(width, height, depth, format == DefaultFormat.HDR ? RenderTextureFormat.ARGBHalf : RenderTextureFormat.ARGB32)
+        {
+        }
+
+        public override int width => _descriptor.width;
+
+        public override int height => _descriptor.height;
+
+        public RenderTextureFormat format => _descriptor.colorFormat;
+
+        public bool enableRandomWrite
+        {
+            get => _descriptor.enableRandomWrite;
+            set => _descriptor.enableRandomWrite = value;
+        }
+
+        public TextureDimension dimension
+        {
+            get => _descriptor.dimension;
+            set => _descriptor.dimension = value;
+        }
+
+        public int volumeDepth
+        {
+            get => _descriptor.volumeDepth;
+            set => _descriptor.volumeDepth = value;
+        }
+
+        public int antiAliasing
+        {
+            get => _descriptor.msaaSamples;
+            set => _descriptor.msaaSamples = value;
+        }
+
+        public RenderTextureDescriptor descriptor => _descriptor;
+
+        public bool Create()
+        {
+            _created = true;
+            return true;
+        }
+
+        public void Release() => _created = false;
+
+        public override string ToString()
+        {
+            string size = dimension == TextureDimension.Tex3D ? $"{width}x{height}x{volumeDepth}" : $"{width}x{height}";
+            string flags = (enableRandomWrite ? " randomWrite" : "") + (antiAliasing > 1 ? $" msaa={antiAliasing}" : "");
+            string copied = CopiedFrom != null ? $" copiedFrom='{CopiedFrom}'" : "";
+            return $"RenderTexture '{name}' {dimension} {size} {format}{flags} {(_created ? "created" : "not created")}{copied}";
+        }
+    }
+
+    public partial struct RenderTextureDescriptor
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public int depthBufferBits { get; set; }
+        public int msaaSamples { get; set; }
+        public int volumeDepth { get; set; }
+        public bool useMipMap { get; set; }
+        public bool autoGenerateMips { get; set; }
+        public bool enableRandomWrite { get; set; }
+        public bool bindMS { get; set; }
+        public RenderTextureFormat colorFormat { get; set; }
+        public TextureDimension dimension { get; set; }
+
+        public override string ToString() =>
+            $"RenderTextureDescriptor {width}x{height} {colorFormat} {dimension} depth={depthBufferBits} msaa={msaaSamples}";
+    }
+
+    public enum RenderTextureFormat
+    {
+        ARGB32 = 0,
+        ARGBHalf = 2,
+        ARGBFloat = 11
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum TextureDimension
+    {
+        Tex2D = 2,
+        Tex3D = 3
+    }
+}
+
+namespace UnityEngine.Experimental.Rendering
+{
+    public enum DefaultFormat
+    {
+        LDR = 0,
+        HDR = 1
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for Unity's legacy UI Text (UnityEngine.UI): keeps the text it shows.
+namespace UnityEngine.UI
+{
+    public partial class Text : Graphic
+    {
+        [SerializeField] private string m_Text = "";
+
+        public virtual string text
+        {
+            get => m_Text;
+            set => m_Text = value;
+        }
+    }
+}
