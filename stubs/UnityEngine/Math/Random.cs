@@ -1,4 +1,5 @@
 // Stand-in for Unity's Random (UnityEngine): a seedable xorshift128 generator (InitState), Range and the unit-shape samplers.
+// Each new scene starts from the same seed, so a host run gives the same numbers every time.
 using System;
 
 namespace UnityEngine
@@ -7,9 +8,12 @@ namespace UnityEngine
     {
         private static uint s0, s1, s2, s3;
 
+        private const int SceneSeed = 0;
+
         static Random()
         {
-            InitState(0);
+            InitState(SceneSeed);
+            EngineLoop.SceneReset += () => InitState(SceneSeed);
         }
 
         /// <summary>Seeds the generator; the same seed gives the same sequence.</summary>
