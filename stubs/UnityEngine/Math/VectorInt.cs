@@ -41,6 +41,8 @@ namespace UnityEngine
 
         public static Vector3Int one => new Vector3Int(1, 1, 1);
 
+        public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
+
         public static Vector3Int operator +(Vector3Int a, Vector3Int b) => new Vector3Int(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3Int operator -(Vector3Int a, Vector3Int b) => new Vector3Int(a.x - b.x, a.y - b.y, a.z - b.z);
 
