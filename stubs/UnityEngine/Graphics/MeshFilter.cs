@@ -3,15 +3,21 @@ namespace UnityEngine
 {
     public sealed partial class MeshFilter : Component
     {
-        public Mesh sharedMesh { get; set; }
+        [SerializeField] private Mesh m_Mesh;
 
-        /// <summary>Unity's getter makes an instance copy of a shared asset mesh; here the one mesh is kept.</summary>
-        public Mesh mesh
+        public Mesh sharedMesh
         {
-            get => sharedMesh;
-            set => sharedMesh = value;
+            get => m_Mesh;
+            set => m_Mesh = value;
         }
 
-        public override string ToString() => $"MeshFilter {(sharedMesh == null ? "mesh=null" : sharedMesh.ToString())}";
+        /// <summary>Unity's getter makes an instance copy of a shared asset mesh; the project only sets it.</summary>
+        public Mesh mesh
+        {
+            get => m_Mesh;
+            set => m_Mesh = value;
+        }
+
+        public override string ToString() => $"MeshFilter {(m_Mesh == null ? "mesh=null" : m_Mesh.ToString())}";
     }
 }

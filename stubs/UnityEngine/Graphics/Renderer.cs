@@ -1,27 +1,41 @@
-// Stand-in for Unity's Renderer (UnityEngine): the renderer is not drawn; it holds its material and settings.
+// Stand-in for Unity's Renderer (UnityEngine): the renderer is not drawn; it holds its material and shadow settings.
 using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
     public partial class Renderer : Component
     {
-        public bool enabled { get; set; } = true;
+        [SerializeField] private Material m_Material;
+        [SerializeField] private ShadowCastingMode m_CastShadows = ShadowCastingMode.On;
+        [SerializeField] private bool m_ReceiveShadows = true;
 
-        public Material sharedMaterial { get; set; }
-
-        /// <summary>Unity's getter makes a per-renderer copy of the shared material; here the one material is kept.</summary>
-        public Material material
+        public Material sharedMaterial
         {
-            get => sharedMaterial;
-            set => sharedMaterial = value;
+            get => m_Material;
+            set => m_Material = value;
         }
 
-        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
+        /// <summary>Unity's getter makes a per-renderer copy of the shared material; the project only sets it.</summary>
+        public Material material
+        {
+            get => m_Material;
+            set => m_Material = value;
+        }
 
-        public bool receiveShadows { get; set; } = true;
+        public ShadowCastingMode shadowCastingMode
+        {
+            get => m_CastShadows;
+            set => m_CastShadows = value;
+        }
+
+        public bool receiveShadows
+        {
+            get => m_ReceiveShadows;
+            set => m_ReceiveShadows = value;
+        }
 
         public override string ToString() =>
-            $"{GetType().Name} enabled={enabled} material={(sharedMaterial == null ? "null" : sharedMaterial.ToString())}";
+            $"{GetType().Name} material={(m_Material == null ? "null" : m_Material.ToString())}";
     }
 }
 

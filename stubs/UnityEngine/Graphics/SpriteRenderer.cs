@@ -3,8 +3,14 @@ namespace UnityEngine
 {
     public partial class SpriteRenderer : Renderer
     {
-        public Color color { get; set; } = Color.white;
+        [SerializeField] private Color m_Color = Color.white;
 
-        public override string ToString() => $"{base.ToString()} color={color}";
+        public Color color
+        {
+            get => m_Color;
+            set => m_Color = value;
+        }
+
+        public override string ToString() => $"{base.ToString()} color={m_Color}";
     }
 }
