@@ -21,6 +21,8 @@ namespace Code.General
 
         void OnEnable()
         {
+            _glitchComponent.direction.value = Direction;
+            _glitchComponent.speed.value = Speed;
             // Every enable rises from 0 to MaxIntensity over one second, then falls back to 0.
             // With MaxIntensity 10, the midpoint gives 5.
             LMotion.Create(0f, 1f, 1f)
