@@ -12,6 +12,8 @@ namespace TMPro
             get => m_text;
             set => m_text = value;
         }
+
+        public override string ToString() => $"{GetType().Name} \"{m_text}\"";
     }
 
     public partial class TextMeshProUGUI : TMP_Text

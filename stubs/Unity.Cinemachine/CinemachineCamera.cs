@@ -6,5 +6,7 @@ namespace Unity.Cinemachine
     public partial class CinemachineCamera : MonoBehaviour
     {
         public int Priority;
+
+        public override string ToString() => $"CinemachineCamera Priority={Priority}";
     }
 }

@@ -34,9 +34,17 @@ namespace UnityEngine
         {
         }
 
-        public override int width => _descriptor.width;
+        public override int width
+        {
+            get => _descriptor.width;
+            set => _descriptor.width = value;
+        }
 
-        public override int height => _descriptor.height;
+        public override int height
+        {
+            get => _descriptor.height;
+            set => _descriptor.height = value;
+        }
 
         public RenderTextureFormat format => _descriptor.colorFormat;
 

@@ -3,16 +3,25 @@ namespace UnityEngine
 {
     public partial class Texture : Object
     {
-        protected int _width;
-        protected int _height;
+        [SerializeField] protected int m_Width;
+        [SerializeField] protected int m_Height;
 
         protected Texture()
         {
         }
 
-        public virtual int width => _width;
+        /// <summary>As in Unity, only a render texture can be resized.</summary>
+        public virtual int width
+        {
+            get => m_Width;
+            set => throw new System.NotImplementedException();
+        }
 
-        public virtual int height => _height;
+        public virtual int height
+        {
+            get => m_Height;
+            set => throw new System.NotImplementedException();
+        }
 
         /// <summary>Set by Graphics.CopyTexture: the texture whose contents this one holds.</summary>
         internal string CopiedFrom { get; set; }

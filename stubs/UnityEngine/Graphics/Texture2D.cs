@@ -5,8 +5,8 @@ namespace UnityEngine
     {
         public Texture2D(int width, int height)
         {
-            _width = width;
-            _height = height;
+            m_Width = width;
+            m_Height = height;
         }
     }
 }

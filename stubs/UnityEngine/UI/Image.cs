@@ -23,5 +23,7 @@ namespace UnityEngine.UI
             Left = 0,
             Right = 1
         }
+
+        public override string ToString() => $"Image color={color} fillAmount={m_FillAmount:0.###} fillOrigin={m_FillOrigin}";
     }
 }

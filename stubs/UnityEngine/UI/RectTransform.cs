@@ -28,5 +28,7 @@ namespace UnityEngine
             Horizontal = 0,
             Vertical = 1
         }
+
+        public override string ToString() => $"RectTransform sizeDelta={m_SizeDelta}";
     }
 }

@@ -10,5 +10,7 @@ namespace UnityEngine.UI
             get => m_Text;
             set => m_Text = value;
         }
+
+        public override string ToString() => $"Text \"{m_Text}\" color={color}";
     }
 }

@@ -220,7 +220,7 @@ namespace Assets.TheDemo.Scripts.CellularAutomata
         public override RenderVolumeInfo GetVolumeInfo()
         {
             return new RenderVolumeInfo(
-                texture: _resultTexture,
+                volume: _resultTexture,
                 width: _width,
                 height: _height,
                 depth: _depth);
