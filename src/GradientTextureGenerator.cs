@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 /// <summary>
@@ -40,24 +39,26 @@ public static class GradientExtensions
     /// </summary>
     public static int GetGradientHash(this Gradient gradient)
     {
-        var hash = new HashCode();
-        hash.Add(gradient.mode);
-
-        foreach (GradientColorKey key in gradient.colorKeys)
+        unchecked
         {
-            hash.Add(key.time);
-            hash.Add(key.color.r);
-            hash.Add(key.color.g);
-            hash.Add(key.color.b);
-            hash.Add(key.color.a);
-        }
+            int hash = 17 * 31 + (int)gradient.mode;
 
-        foreach (GradientAlphaKey key in gradient.alphaKeys)
-        {
-            hash.Add(key.time);
-            hash.Add(key.alpha);
-        }
+            foreach (GradientColorKey key in gradient.colorKeys)
+            {
+                hash = hash * 31 + key.time.GetHashCode();
+                hash = hash * 31 + key.color.r.GetHashCode();
+                hash = hash * 31 + key.color.g.GetHashCode();
+                hash = hash * 31 + key.color.b.GetHashCode();
+                hash = hash * 31 + key.color.a.GetHashCode();
+            }
 
-        return hash.ToHashCode();
+            foreach (GradientAlphaKey key in gradient.alphaKeys)
+            {
+                hash = hash * 31 + key.time.GetHashCode();
+                hash = hash * 31 + key.alpha.GetHashCode();
+            }
+
+            return hash;
+        }
     }
 }

@@ -13,6 +13,7 @@ namespace UnityEngine.Rendering
         internal RTHandle colorTarget;
         internal RTHandle depthTarget;
         private string _lastDrawState;
+        private string _lastMaterialName;
 
         public string name { get; set; } = "";
 
@@ -25,8 +26,10 @@ namespace UnityEngine.Rendering
 
         internal void RecordDraw(string what, Material material, MaterialPropertyBlock properties, int pass, RTHandle target)
         {
+            // The material is named when it differs from the previous draw's.
             string materialName = material == null ? "null" : material.name;
-            commands.Add(what + " '" + materialName + "' pass " + pass + " -> " + Describe(target));
+            commands.Add(what + (materialName != _lastMaterialName ? " '" + materialName + "'" : "") + " pass " + pass + " -> " + Describe(target));
+            _lastMaterialName = materialName;
             _lastDrawState = (material == null ? "null" : material.ToString()) + (properties != null ? " block " + properties : "");
         }
 

@@ -37,7 +37,13 @@ namespace UnityEngine.Rendering
 
         public override string ToString()
         {
-            string text = m_Value is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : m_Value?.ToString() ?? "null";
+            string text = m_Value switch
+            {
+                float f => f.ToString("G6", CultureInfo.InvariantCulture),
+                IFormattable formattable => formattable.ToString(null, CultureInfo.InvariantCulture),
+                null => "null",
+                _ => m_Value.ToString(),
+            };
             return m_OverrideState ? text + " (override)" : text;
         }
     }
