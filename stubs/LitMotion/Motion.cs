@@ -8,7 +8,7 @@ namespace LitMotion
     internal abstract partial class MotionBase
     {
         internal int Id;
-        internal float Elapsed;        // seconds since Bind
+        internal double Elapsed;       // seconds since Bind (summed in double, so N frames of dt reach N * dt)
         internal GameObject Link;      // AddTo(gameObject): the motion ends when it is destroyed
         internal Action OnComplete;
 
@@ -23,21 +23,21 @@ namespace LitMotion
 
         // Writes the value for the given time since Bind (nothing while a skipped delay runs);
         // true when the time is past the last loop, having written the end value.
-        internal bool ApplyAt(float time)
+        internal bool ApplyAt(double time)
         {
-            float t = time - Delay;
-            if (t < 0f)
+            double t = time - Delay;
+            if (t < 0)
             {
                 if (!SkipValuesDuringDelay) Write(LoopProgress(0, 0f));
                 return false;
             }
-            if (Duration <= 0f || t >= Duration * Loops)
+            if (Duration <= 0f || t >= (double)Duration * Loops)
             {
                 ApplyEnd();
                 return true;
             }
             int loop = Math.Min((int)(t / Duration), Loops - 1);
-            Write(LoopProgress(loop, Math.Min((t - loop * Duration) / Duration, 1f)));
+            Write(LoopProgress(loop, (float)Math.Min((t - (double)loop * Duration) / Duration, 1.0)));
             return false;
         }
 
