@@ -49,9 +49,8 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
             var node = _nodes[nodeIndex];
             var childDepth = node.GetChildDepth(_maxRenderDepth);
 
-            // A ratio below one while the growth is still partial. If every node has depth 0, this
-            // divides by zero.
-            var renderRatio = (float)_maxRenderDepth / _maxNodeDepth;
+            // A ratio below one while the growth is still partial, and one when every node has depth 0.
+            var renderRatio = _maxNodeDepth > 0 ? (float)_maxRenderDepth / _maxNodeDepth : 1f;
 
             var restrictedChildDepth = Mathf.Max(0, _maxRenderDepth - node.Depth);
             // Example: with childDepth 50, render depth 100, max depth 200 and divider 200, the

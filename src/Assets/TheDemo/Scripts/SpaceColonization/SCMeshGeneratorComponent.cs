@@ -46,8 +46,8 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
         [EasyButtons.Button]
         private void GenerateMesh()
         {
-            // Returns early without a colonizer, even when the nodes come from the asset.
-            if (_colonizer == null)
+            // Returns early without a colonizer, unless the nodes come from the asset.
+            if (!_loadGraphFromAsset && _colonizer == null)
             {
                 return;
             }
