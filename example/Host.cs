@@ -260,7 +260,7 @@ namespace Example
 
         private static void PrintScene(StringBuilder output)
         {
-            output.AppendLine("--- scene ---");
+            output.AppendLine(FormattableString.Invariant($"--- scene at frame {Time.frameCount}, time {Time.time:0.###} s, timeScale {Time.timeScale:0.###} ---"));
             foreach (var go in EngineLoop.AllGameObjects())
             {
                 var t = go.transform;
@@ -297,7 +297,7 @@ namespace Example
                     return list.Count > 8 ? $"[{list.Count} items: {string.Join(", ", shown)}, ...]" : $"[{string.Join(", ", shown)}]";
             }
             var type = value.GetType();
-            if (type.Assembly == typeof(Object).Assembly || type.IsPrimitive || type.IsEnum || (type.Attributes & TypeAttributes.Serializable) == 0) return value.ToString();
+            if (type.Assembly == typeof(Object).Assembly || type.IsPrimitive || type.IsEnum || !type.IsDefined(typeof(SerializableAttribute), false)) return value.ToString();
             if (depth > 0) return type.Name;
             return $"{type.Name} {{ {string.Join(", ", EngineLoop.SerializedFields(type).Select(f => $"{f.Name}={Format(f.GetValue(value), depth + 1)}"))} }}";
         }

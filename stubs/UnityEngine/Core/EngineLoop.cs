@@ -212,7 +212,7 @@ namespace UnityEngine
 
         public static bool IsSerialized(FieldInfo f)
         {
-            if (f.IsStatic || f.IsInitOnly || f.IsNotSerialized || f.IsLiteral) return false;
+            if (f.IsStatic || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || f.IsLiteral) return false;
             if (f.IsDefined(typeof(SerializeReference))) return !f.FieldType.IsValueType;
             if (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) return false;
             var t = f.FieldType;
@@ -227,7 +227,8 @@ namespace UnityEngine
             if (t.IsArray || typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract || t.IsPointer) return false;
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return false;
             if (t.IsValueType && t.Assembly == typeof(Object).Assembly) return true;
-            return (t.Attributes & TypeAttributes.Serializable) != 0 && !t.IsGenericTypeDefinition;
+            if (t.Namespace != null && t.Namespace.StartsWith("System")) return false;
+            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericTypeDefinition;
         }
 
         /// <summary>Fills null serialized fields as Unity's serializer does: a [Serializable] class gets a new instance, a list or array an empty one, a string ""; UnityEngine.Object and [SerializeReference] fields stay null.</summary>
@@ -335,7 +336,7 @@ namespace UnityEngine
                     return copy;
             }
             var t = value.GetType();
-            if (t.IsPrimitive || t.IsEnum || (t.Attributes & TypeAttributes.Serializable) == 0) return value;
+            if (t.IsPrimitive || t.IsEnum || !t.IsDefined(typeof(SerializableAttribute), false)) return value;
             var clone = t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) == null
                 ? System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t)
                 : Activator.CreateInstance(t, true);
