@@ -1,8 +1,11 @@
-// Stand-in for Unity's AssetDatabase (UnityEditor): CreateAsset writes the asset's public data to the file at the path.
+// Stand-in for Unity's AssetDatabase (UnityEditor): CreateAsset writes the asset's public fields (as JSON) to the file at the path.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using System.Text.Json.Serialization.Metadata;
 
 namespace UnityEditor
 {
@@ -18,7 +21,20 @@ namespace UnityEditor
         private static readonly JsonSerializerOptions s_Json = new()
         {
             IncludeFields = true,
-            IgnoreReadOnlyProperties = true,
+            // Fields only, as Unity serializes them (no properties such as name or eulerAngles).
+            TypeInfoResolver = new DefaultJsonTypeInfoResolver
+            {
+                Modifiers =
+                {
+                    info =>
+                    {
+                        foreach (var p in info.Properties.Where(p => p.AttributeProvider is PropertyInfo).ToList())
+                        {
+                            info.Properties.Remove(p);
+                        }
+                    }
+                }
+            },
             NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals,
             WriteIndented = true
         };
