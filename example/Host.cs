@@ -98,8 +98,7 @@ namespace Example
             GameObject go;
             if (primitive != null)
             {
-                var kind = typeof(Object).Assembly.GetType("UnityEngine.PrimitiveType");
-                go = (GameObject)typeof(GameObject).GetMethod("CreatePrimitive").Invoke(null, new[] { Enum.Parse(kind, primitive) });
+                go = GameObject.CreatePrimitive(Enum.Parse<PrimitiveType>(primitive));
                 go.name = name;
             }
             else go = new GameObject(name);
@@ -273,6 +272,7 @@ namespace Example
                     string body = type.Assembly == typeof(Object).Assembly
                         ? (type.GetMethod("ToString", Type.EmptyTypes).DeclaringType != typeof(Object) ? c.ToString() : "")
                         : string.Join(" ", EngineLoop.SerializedFields(type).Select(f => $"{f.Name}={Format(f.GetValue(c), 0)}"));
+                    if (body.StartsWith(type.Name + " ")) body = body.Substring(type.Name.Length + 1);
                     output.AppendLine($"  {type.Name}{state}: {body}".TrimEnd(' ', ':'));
                 }
             }
@@ -289,6 +289,7 @@ namespace Example
                 case null: return "null";
                 case Object o: return o == null ? "null (destroyed)" : o.ToString();
                 case string s: return "\"" + s + "\"";
+                case bool b: return b ? "true" : "false";
                 case float f: return f.ToString("G6", Inv);
                 case double d: return d.ToString("G6", Inv);
                 case IFormattable n when value.GetType().IsPrimitive: return n.ToString(null, Inv);
