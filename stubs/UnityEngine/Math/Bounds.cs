@@ -17,6 +17,7 @@ namespace UnityEngine
 
         public Vector3 center => m_Center;
         public Vector3 size => m_Extents * 2f;
+        public Vector3 extents => m_Extents;
         public Vector3 min => m_Center - m_Extents;
         public Vector3 max => m_Center + m_Extents;
 
