@@ -178,22 +178,20 @@ namespace UnityEngine
 
         // ---- messages by name ----
 
-        private static readonly Dictionary<(Type, string, bool), MethodInfo> s_Methods = new();
+        private static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new();
 
-        /// <summary>Calls the method of that name (any visibility, in any base class) on target, as Unity calls its messages; an exception is logged, as Unity does. False when there is no such method.</summary>
-        public static bool CallMessage(object target, string methodName, object value = null)
+        /// <summary>Calls the parameterless method of that name (any visibility, in any base class) on target, as Unity calls its messages; an exception is logged, as Unity does. False when there is no such method.</summary>
+        public static bool CallMessage(object target, string methodName)
         {
-            var key = (target.GetType(), methodName, value != null);
+            var key = (target.GetType(), methodName);
             if (!s_Methods.TryGetValue(key, out var method))
             {
                 for (var t = target.GetType(); t != null && method == null; t = t.BaseType)
-                    foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (m.Name == methodName && (m.GetParameters().Length == 0 || (value != null && m.GetParameters().Length == 1)))
-                            if (method == null || m.GetParameters().Length == 1) method = m;
+                    method = t.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, Type.EmptyTypes);
                 s_Methods[key] = method;
             }
             if (method == null) return false;
-            try { method.Invoke(target, method.GetParameters().Length == 1 ? new[] { value } : null); }
+            try { method.Invoke(target, null); }
             catch (TargetInvocationException e) { Debug.LogError($"{e.InnerException?.GetType().Name}: {e.InnerException?.Message} (in {target.GetType().Name}.{methodName})"); }
             return true;
         }
