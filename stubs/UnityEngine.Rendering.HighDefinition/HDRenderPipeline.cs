@@ -28,7 +28,11 @@ namespace UnityEngine.Rendering.HighDefinition
         private static RTHandle s_ColorB;
         private static RTHandle s_Depth;
 
+        // Registered when the stand-in assembly loads, so the frame hook and the reset of the
+        // dynamic-resolution scaler exist before any volume does.
+#pragma warning disable CA2255
         [ModuleInitializer]
+#pragma warning restore CA2255
         internal static void Register()
         {
             EngineLoop.AfterLateUpdate += RenderFrame;
