@@ -37,7 +37,8 @@ namespace Velocity.MeshGenerator
                 (u, v) =>
                 {
                     float along = u * Mathf.PI * 2f;
-                    float around = v * Mathf.PI * 2f;
+                    // Around runs backward so the body's faces point out of it.
+                    float around = -v * Mathf.PI * 2f;
                     // The tube radius runs from 2 at the neck (along = 0) to 6 at the base (along = π).
                     float tube = 4f * (1f - Mathf.Cos(along) * .5f);
                     float x = 6f * Mathf.Cos(along) * (1f + Mathf.Sin(along));
