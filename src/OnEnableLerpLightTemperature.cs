@@ -28,6 +28,6 @@ public class OnEnableLerpLightTemperature : MonoBehaviour
             
         // Lerp clamps its factor to 0..1, so the value settles at the target after Duration
         // seconds; a Duration of zero jumps straight to it.
-        Light.colorTemperature = Mathf.Lerp(_startTemperature, TargetTemperature, ( Time.time - _startTime ) / Duration);
+        Light.colorTemperature = Mathf.Lerp(_startTemperature, TargetTemperature, Duration > 0f ? ( Time.time - _startTime ) / Duration : 1f);
     }    
 }

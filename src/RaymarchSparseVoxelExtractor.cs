@@ -862,7 +862,7 @@ public class RaymarchSparseVoxelExtractor : MonoBehaviour
         var rawLimit = Mathf.Max(8, baseline * detailMultiplier);
         // The limit never exceeds what is left of the global budget; it is 0 only when
         // collidersRemaining is 0 or less, which the caller treats as "budget spent".
-        return Mathf.Clamp(rawLimit, 1, Mathf.Max(1, collidersRemaining));
+        return Mathf.Clamp(rawLimit, 0, Mathf.Max(0, collidersRemaining));
     }
 
     public static List<ChunkBounds> BuildChunkBounds(

@@ -13,7 +13,7 @@ namespace Code.LineDrawing
         private void Update()
         {
             Matrix4x4 localToWorld =
-                UseLocalSpace ? transform.localToWorldMatrix : transform.worldToLocalMatrix;
+                UseLocalSpace ? Matrix4x4.TRS(transform.localPosition, transform.localRotation, transform.localScale) : transform.localToWorldMatrix;
             // The color and width scopes are undone at the end of the using block.
             using (Draw.ingame.WithColor(Color))
             using (Draw.ingame.WithLineWidth(LineWidth))

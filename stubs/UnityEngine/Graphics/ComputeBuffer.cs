@@ -64,7 +64,7 @@ namespace UnityEngine
         public void Dispose() => Release();
 
         public override string ToString() =>
-            IsValid() ? $"ComputeBuffer {type} count={count} stride={stride}{(type == ComputeBufferType.Append ? $" counter={_counter}" : "")}" : "ComputeBuffer (released)";
+            IsValid() ? $"ComputeBuffer {type} count={count} stride={stride}{(type == ComputeBufferType.Append ? $" counter={_counter}" : "")} nonZero={GpuBufferData.NonZeroElements(_data, stride)}" : "ComputeBuffer (released)";
     }
 
     public enum ComputeBufferType
@@ -91,6 +91,16 @@ namespace UnityEngine
             if (managedStart < 0 || bufferStart < 0 || count < 0 || managedStart + count > managedLength)
                 throw new ArgumentOutOfRangeException(nameof(count),
                     $"Bad indices/count arguments (managedBufferStartIndex:{managedStart} computeBufferStartIndex:{bufferStart} count:{count})");
+        }
+
+        /// <summary>How many elements hold any non-zero byte (what the host prints of the contents).</summary>
+        internal static int NonZeroElements(byte[] data, int stride)
+        {
+            int nonZero = 0;
+            for (int start = 0; start < data.Length; start += stride)
+                if (Array.FindIndex(data, start, stride, b => b != 0) >= 0)
+                    nonZero++;
+            return nonZero;
         }
 
         internal static void Write<T>(byte[] target, int stride, ReadOnlySpan<T> source, int elementStart, string what) where T : struct

@@ -40,7 +40,7 @@ namespace UnityEngine
         public void Dispose() => Release();
 
         public override string ToString() =>
-            IsValid() ? $"GraphicsBuffer {target} count={count} stride={stride}" : "GraphicsBuffer (released)";
+            IsValid() ? $"GraphicsBuffer {target} count={count} stride={stride} nonZero={GpuBufferData.NonZeroElements(_data, stride)}" : "GraphicsBuffer (released)";
 
         [Flags]
         public enum Target

@@ -46,8 +46,10 @@ namespace UnityEngine
         internal static string FormatValue(object value) => value switch
         {
             null => "null",
-            float f => f.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture),
-            Object o => o == null ? "null" : $"'{o.name}'",
+            float f => f.ToString("G6", System.Globalization.CultureInfo.InvariantCulture),
+            Matrix4x4 m => "[" + string.Join(" | ", Enumerable.Range(0, 4).Select(r => string.Join(" ", Enumerable.Range(0, 4)
+                .Select(c => m[r, c].ToString("0.###", System.Globalization.CultureInfo.InvariantCulture))))) + "]",
+            Object o => o == null ? "null" : string.IsNullOrEmpty(o.name) ? o.ToString() : $"'{o.name}'",
             _ => value.ToString()
         };
     }

@@ -24,6 +24,11 @@ namespace UnityEngine
             };
         }
 
+        /// <summary>A render texture asset as the editor makes one (256x256, 2D, no MSAA).</summary>
+        private RenderTexture() : this(256, 256, 0, RenderTextureFormat.ARGB32)
+        {
+        }
+
         public RenderTexture(RenderTextureDescriptor desc)
         {
             _descriptor = desc;
