@@ -93,6 +93,14 @@ namespace Tests
         }
 
         [Fact]
+        public void StrangeTreeComponent_biases_turbulence_by_distance_to_the_main_camera()
+        {
+            var output = Host.Run("+Cam", "Camera", "gameObject.tag=MainCamera", ".Transform", "position=0,0,-30",
+                "+Fx", "VisualEffect", "+Tree", "Assets.Code.VFX.StrangeTreeComponent", "_treeVFXObject=#Fx", "@1");
+            Assert.Contains("{TurbulenceBias=0.5}", output);
+        }
+
+        [Fact]
         public void AttractorGenerator_dispatches_and_restarts_the_effect_on_each_generation()
         {
             var output = Host.Run("+Attr", "VisualEffect", "AttractorGenerator", "attractorCompute=new", "visualEffect=#Attr", "steps=200", "updateInterval=0.5", "@40", "steps=50");
