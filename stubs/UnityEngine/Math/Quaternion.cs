@@ -74,12 +74,13 @@ namespace UnityEngine
             set => this = Euler(value);
         }
 
+        // Into 0..360; float noise just below 360 (or just below 0) reads as 0.
         private static float WrapDegrees(float degrees)
         {
             degrees %= 360f;
             if (degrees < 0f)
                 degrees += 360f;
-            return degrees >= 360f ? 0f : degrees;
+            return degrees > 360f - 1e-3f ? 0f : degrees + 0f; // + 0 turns -0 into 0
         }
 
         public static Quaternion Inverse(Quaternion rotation) => new Quaternion(-rotation.x, -rotation.y, -rotation.z, rotation.w);
