@@ -101,6 +101,7 @@ namespace Velocity.Code.Util
             bool wasTraversing = _isTraversing;
             Vector3 currentPosition = transform.position;
             float currentProgress = 0f;
+            int previousPointCount = _pathPoints?.Count ?? 0;
 
             // Calculate current progress if traversing
             if (wasTraversing && _totalPathLength > 0)
@@ -118,7 +119,7 @@ namespace Velocity.Code.Util
             if (wasTraversing)
             {
                 // Try to find the closest point on the new path to current position
-                if (newPathPoints.Count == _pathPoints.Count)
+                if (previousPointCount == _pathPoints.Count)
                 {
                     // Same number of points - try to maintain relative position
                     int closestIndex = FindClosestPointIndex(currentPosition);

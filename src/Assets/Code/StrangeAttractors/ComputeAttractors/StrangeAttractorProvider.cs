@@ -188,7 +188,7 @@ namespace Assets.Code.StrangeAttractors.ComputeAttractors
 
             path = ProceduralStructureAdapters.FromOrderedPoints(
                 GetParticlePositions(),
-                structuralRadius: 0.025f);
+                radius: 0.025f);
             return true;
         }
 
