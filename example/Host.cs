@@ -191,7 +191,7 @@ namespace Example
                 return go.GetComponent(type) ?? throw new ArgumentException($"{go.name} has no {type.Name}");
             }
             if (text == "new") return MakeNew(type);
-            if (text.StartsWith("new:")) return MakeNew(FindType(text.Substring(4)));
+            if (text.StartsWith("new:") && !text.Contains(';') && FindType(text.Substring(4)) is var made && type.IsAssignableFrom(made)) return MakeNew(made);
             if (type == typeof(string)) return text;
             if (type == typeof(AnimationCurve))
                 return new AnimationCurve(text.Split(';').Select(k => Floats(k)).Select(v => new Keyframe(v[0], v[1])).ToArray());
