@@ -75,6 +75,27 @@ namespace Tests
         /// Outward from the bounds' centre, or for a surface turned about y (whose flaring ends
         /// lean toward its middle) from the axis at the vertex's height.
         /// </summary>
+        /// <summary>
+        /// Mean angle, in degrees, between a vertex normal and the area-weighted sum of its
+        /// triangles' face normals.
+        /// </summary>
+        private static float MeanNormalDeviation(Mesh mesh)
+        {
+            var v = mesh.vertices;
+            var t = mesh.triangles;
+            var sums = new Vector3[v.Length];
+            for (int i = 0; i < t.Length; i += 3)
+            {
+                Vector3 face = Vector3.Cross(v[t[i + 1]] - v[t[i]], v[t[i + 2]] - v[t[i]]);
+                for (int k = 0; k < 3; k++)
+                    sums[t[i + k]] += face;
+            }
+
+            var n = mesh.normals;
+            return Enumerable.Range(0, v.Length).Where(i => sums[i].sqrMagnitude > 1e-12f)
+                .Average(i => Mathf.Acos(Mathf.Clamp(Vector3.Dot(sums[i].normalized, n[i]), -1f, 1f)) * Mathf.Rad2Deg);
+        }
+
         private static void AssertFacesOutward(Mesh mesh, double minimumAgreement = 1.0, bool fromAxis = false)
         {
             var v = mesh.vertices;
@@ -90,11 +111,13 @@ namespace Tests
         [InlineData(1, "Torus Knot Tube", 241 * 17)]
         public void Tube_generators_build_closed_outward_tubes(int generator, string name, int vertexCount)
         {
-            var output = Host.Run(Shape(generator, "@2"));
+            // A stretched tube still faces out: normals go by the inverse scale.
+            var output = Host.Run(Shape(generator, "Scale=2,1,0.5", "@2"));
             var mesh = ShapeMesh();
             AssertWellFormed(mesh, name);
             Assert.Equal(vertexCount, mesh.vertexCount);
             AssertFacesOutward(mesh);
+            Assert.InRange(MeanNormalDeviation(mesh), 0f, 5f);
             Assert.Contains($"Mesh '{name}_Runtime' vertices={vertexCount}", output);
         }
 
