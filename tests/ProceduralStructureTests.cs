@@ -40,6 +40,28 @@ namespace Tests
 
         // ---- jobs ----
 
+        [Fact]
+        public void Bootstrap_builds_both_trees_the_Lorenz_path_markers_and_a_VFX_per_tree_and_a_rebuild_replaces_them()
+        {
+            var output = Host.Run("+Example", "ProceduralStructureExampleBootstrap", "_spaceColonizationSimulationSteps=40",
+                                  "_attractorPointCount=500", "_branchVfxAsset=new", "@1");
+            Assert.Contains("LSystemGraph graph: nodes=", output);
+            Assert.True(Vertices("SpaceColonizationGraph") > 0 && Vertices("LSystemGraph") > 0);
+            Assert.True(Get<LineRenderer>("StrangeAttractorPath").positionCount > 0);
+            Assert.Equal(4, Object.FindObjectsOfType<Transform>().Count(t => t.name == "DebugMarker"));
+            foreach (var vfx in new[] { "SpaceColonizationGraph_VFX", "LSystemGraph_VFX" })
+                Assert.Contains("NodeConnections=GraphicsBuffer Structured", Get<VisualEffect>(vfx).ToString());
+
+            int tenSided = Vertices("LSystemGraph");
+            // A changed field queues a rebuild (OnValidate); the next Update builds a new preview and the old one goes.
+            Host.Run("+Example", "ProceduralStructureExampleBootstrap", "_spaceColonizationSimulationSteps=20",
+                     "_attractorPointCount=100", "@1", "_previewRadialSegments=6", "@2");
+            Assert.Single(Object.FindObjectsOfType<MeshFilter>(), f => f.name == "LSystemGraph");
+            Assert.Equal(4, Object.FindObjectsOfType<Transform>().Count(t => t.name == "DebugMarker"));
+            Assert.True(Vertices("LSystemGraph") < tenSided);
+            Assert.Null(GameObject.Find("LSystemGraph_VFX"));
+        }
+
         [Theory]
         [InlineData("ProceduralLSystemGraphProviderComponent", "_centerGraph=true")]
         [InlineData("ProceduralExampleSpaceColonizationGraphProviderComponent", "_simulationSteps=40")]
