@@ -145,6 +145,34 @@ namespace Tests
             Assert.DoesNotContain("Error", output);
         }
 
+        [Fact(Skip = "AddComponent<RectTransform> must replace the GameObject's Transform (stand-in core), as Sample_1_UI casts transform to RectTransform")]
+        public void UI_pointer_down_and_up_shrink_and_restore_the_button_and_hover_sweeps_the_fill_in_and_out()
+        {
+            // One UI object holds the triggers, the fill image and the sample, so the host can reach the handlers.
+            Run("+UI", "RectTransform", "sizeDelta=160,30", "LitMotionSamples.ButtonEventTrigger", "LitMotionSamples.HoverEventTrigger",
+                "Image", "LitMotionSamples.Sample_1_UI", "buttonTrigger=#UI", "hoverTrigger=#UI", "fillImage=#UI",
+                "@1", ".ButtonEventTrigger", ":OnPointerDown=new", "@5");
+            var rect = (RectTransform)Go("UI").transform;
+            Assert.Equal(new Vector2(150, 20), rect.sizeDelta);
+            Go("UI").GetComponent<LitMotionSamples.ButtonEventTrigger>().OnPointerUp(null);
+            Steps(5);
+            Assert.Equal(new Vector2(160, 30), rect.sizeDelta);
+
+            var hover = Go("UI").GetComponent<LitMotionSamples.HoverEventTrigger>();
+            var fill = Go("UI").GetComponent<Image>();
+            hover.OnPointerEnter(null);
+            Steps(3);
+            Near(0.5f, fill.fillAmount);
+            Assert.Equal((int)Image.OriginHorizontal.Left, fill.fillOrigin);
+            Steps(3);
+            hover.OnPointerExit(null);
+            Steps(3);
+            Near(0.5f, fill.fillAmount);
+            Assert.Equal((int)Image.OriginHorizontal.Right, fill.fillOrigin);
+            Steps(3);
+            Assert.Equal(0f, fill.fillAmount);
+        }
+
         [Fact]
         public void NoiseCubeShapeChange_tweens_the_ball_radius_then_raises_and_lowers_the_noise_frequency()
         {
