@@ -145,7 +145,7 @@ namespace Tests
             Assert.DoesNotContain("Error", output);
         }
 
-        [Fact(Skip = "AddComponent<RectTransform> must replace the GameObject's Transform (stand-in core), as Sample_1_UI casts transform to RectTransform")]
+        [Fact]
         public void UI_pointer_down_and_up_shrink_and_restore_the_button_and_hover_sweeps_the_fill_in_and_out()
         {
             // One UI object holds the triggers, the fill image and the sample, so the host can reach the handlers.

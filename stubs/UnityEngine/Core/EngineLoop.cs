@@ -112,7 +112,18 @@ namespace UnityEngine
                 if (req.m_Type0 != null && go.GetComponent(req.m_Type0) == null) AddComponent(go, req.m_Type0);
             var component = (Component)Activator.CreateInstance(type, true);
             component.m_GameObject = go;
-            go.m_Components.Add(component);
+            if (component is Transform replacement && go.m_Components.Count > 0)
+            {
+                // A Transform subclass (RectTransform) takes the place of the object's Transform, as Unity does.
+                var old = go.transform;
+                replacement.localPosition = old.localPosition; replacement.localRotation = old.localRotation; replacement.localScale = old.localScale;
+                replacement.m_Parent = old.m_Parent;
+                var siblings = old.m_Parent?.m_Children;
+                if (siblings != null) siblings[siblings.IndexOf(old)] = replacement;
+                foreach (var child in old.m_Children) { child.m_Parent = replacement; replacement.m_Children.Add(child); }
+                go.m_Components[0] = replacement;
+            }
+            else go.m_Components.Add(component);
             FillSerializedFields(component);
             Refresh(go);
             return component;
