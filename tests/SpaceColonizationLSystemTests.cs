@@ -38,7 +38,7 @@ namespace Tests
             new object[] { 4, new[] { "+Mold=Sphere", "+Tree", "SpaceColonizationBehaviour", "_system=new:SCMeshMoldBuilder",
                 "_system._meshSizeMultiplier=4", "_system._numAttractors=40", "_system._attractorInfluenceDistance=2" } },
             new object[] { 2, new[] { "+Mold=Sphere", "+Mold/Arm=Cube", "localPosition=0,1,0", "+S1", "position=0,-0.5,0", "+S2", "position=0,1.5,0",
-                "+Tree", "SpaceColonizationBehaviour", "_system=new:SCHierarchyMeshMoldBuilder", "_system._hierarchyRoot=#Mold", "_system._numAttractors=20",
+                "+Tree", "SpaceColonizationBehaviour", "_system=new:SCHierarchyMeshMoldBuilder", "_system._hierarchyRoot=#Mold", "_system._startNodes=#S1;#S2", "_system._numAttractors=20",
                 "_system._attractorInfluenceDistance=1", "_system._attractorKillDistance=0.2" } },
         };
 
@@ -49,11 +49,8 @@ namespace Tests
             Host.Run(items);
             var behaviour = C<SpaceColonizationBehaviour>("Tree");
             var system = typeof(SpaceColonizationBehaviour).GetField("_system", Any).GetValue(behaviour);
-            // The host reads neither a mesh asset nor an array of object references: the inspector's drag and drop.
-            if (system is SCMeshMoldBuilder)
+            if (system is SCMeshMoldBuilder) // the host gives no mesh asset: the inspector's drag and drop of the sphere's mesh
                 system.GetType().GetField("_mesh", Any).SetValue(system, C<MeshFilter>("Mold").sharedMesh);
-            if (system is SCHierarchyMeshMoldBuilder)
-                system.GetType().GetField("_startNodes", Any).SetValue(system, new[] { GameObject.Find("S1").transform, GameObject.Find("S2").transform });
             Call(behaviour, "Initialize");
             Assert.Equal(roots, behaviour.Nodes.Count);
             Call(behaviour, "Simulate1000");
