@@ -184,7 +184,7 @@ namespace Example
         private static object Parse(string text, Type type)
         {
             if (text == "null") return null;
-            if (text.StartsWith('#') && !(text.Contains(';') && typeof(IList).IsAssignableFrom(type)))
+            if (text.StartsWith('#') && !typeof(IList).IsAssignableFrom(type))
             {
                 var go = FindObject(text.Substring(1)) ?? throw new ArgumentException($"no GameObject '{text.Substring(1)}'");
                 if (type.IsAssignableFrom(typeof(GameObject))) return go;
