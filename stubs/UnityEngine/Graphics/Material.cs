@@ -28,15 +28,11 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => _values[name] = value;
         public void SetFloat(int nameID, float value) => _values[Shader.IdToName(nameID)] = value;
         public void SetInt(string name, int value) => _values[name] = value;
-        public void SetInt(int nameID, int value) => _values[Shader.IdToName(nameID)] = value;
         public void SetColor(string name, Color value) => _values[name] = value;
-        public void SetColor(int nameID, Color value) => _values[Shader.IdToName(nameID)] = value;
         public void SetVector(string name, Vector4 value) => _values[name] = value;
         public void SetVector(int nameID, Vector4 value) => _values[Shader.IdToName(nameID)] = value;
         public void SetTexture(string name, Texture value) => _values[name] = value;
         public void SetTexture(int nameID, Texture value) => _values[Shader.IdToName(nameID)] = value;
-
-        public float GetFloat(string name) => GetValue(name, 0f);
 
         private T GetValue<T>(string name, T fallback) => _values.TryGetValue(name, out var value) && value is T typed ? typed : fallback;
 

@@ -22,25 +22,13 @@ namespace UnityEngine
 
         public int vertexCount => _vertices.Length;
 
-        public Vector3[] vertices
-        {
-            get => (Vector3[])_vertices.Clone();
-            set => SetVertexArray(value ?? new Vector3[0]);
-        }
+        public Vector3[] vertices => (Vector3[])_vertices.Clone();
 
-        public Vector3[] normals
-        {
-            get => (Vector3[])_normals.Clone();
-            set => _normals = value == null ? new Vector3[0] : (Vector3[])value.Clone();
-        }
+        public Vector3[] normals => (Vector3[])_normals.Clone();
 
-        public Vector2[] uv
-        {
-            get => (Vector2[])_uv.Clone();
-            set => _uv = value == null ? new Vector2[0] : (Vector2[])value.Clone();
-        }
+        public Vector2[] uv => (Vector2[])_uv.Clone();
 
-        /// <summary>All submeshes' indices, one after the other (Unity's getter); the setter makes one submesh.</summary>
+        /// <summary>All submeshes' indices, one after the other.</summary>
         public int[] triangles
         {
             get
@@ -50,19 +38,9 @@ namespace UnityEngine
                     all.AddRange(subMesh);
                 return all.ToArray();
             }
-            set
-            {
-                _subMeshes.Clear();
-                _subMeshes.Add(new int[0]);
-                SetTriangles(value, 0, value.Length, 0, true);
-            }
         }
 
-        public Bounds bounds
-        {
-            get => _bounds;
-            set => _bounds = value;
-        }
+        public Bounds bounds => _bounds;
 
         public void Clear()
         {
