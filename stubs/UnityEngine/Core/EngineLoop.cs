@@ -213,8 +213,7 @@ namespace UnityEngine
         public static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
             var chain = new List<Type>();
-            for (var t = type; t != null && t != typeof(object) && t.Assembly != typeof(Object).Assembly; t = t.BaseType) chain.Insert(0, t);
-            if (chain.Count == 0 || type.Assembly == typeof(Object).Assembly) chain.Add(type);
+            for (var t = type; t != null && t != typeof(object); t = t.BaseType) chain.Insert(0, t);
             return chain.SelectMany(t => t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 .Where(IsSerialized).Distinct();
         }
