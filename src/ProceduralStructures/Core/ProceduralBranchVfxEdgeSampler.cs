@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Assets.Code.ProceduralStructures;
 
 namespace ProceduralStructures.Core
 {
@@ -10,11 +11,6 @@ namespace ProceduralStructures.Core
     /// </summary>
     public static class ProceduralBranchVfxEdgeSampler
     {
-        /// <summary>
-        /// Activation or progress at or above this counts as fully grown, as in the mesh generator.
-        /// </summary>
-        private const float FullVisibilityThreshold = 0.999f;
-
         /// <summary>
         /// Normalized growth maps to a generation step as the mesh component does: 0 is step -1,
         /// where nothing is grown, and 1 is the graph's last step. An edge is visible when it has
@@ -84,7 +80,7 @@ namespace ProceduralStructures.Core
                     continue;
                 }
 
-                bool grown = progress >= FullVisibilityThreshold;
+                bool grown = progress >= ProceduralBranchMeshGenerator.FullVisibilityThreshold;
                 float t = grown ? 1f : progress;
 
                 float startRadius = GetVisibleRadius(graph, children, edge.StartNodeIndex, maxStep, graphMaxStep, visibleMassCache, settings);
@@ -137,36 +133,12 @@ namespace ProceduralStructures.Core
             return false;
         }
 
-        /// <summary>
-        /// Same rule as the mesh generator: a node with step s grows in over (s-1, s].
-        /// </summary>
-        private static float GetNodeActivation(int generationStep, float maxStep)
-        {
-            if (float.IsPositiveInfinity(maxStep) || maxStep >= int.MaxValue)
-            {
-                return 1f;
-            }
-
-            float appearStep = generationStep - 1f;
-            if (maxStep <= appearStep)
-            {
-                return 0f;
-            }
-
-            if (maxStep >= generationStep)
-            {
-                return 1f;
-            }
-
-            return Clamp01(maxStep - appearStep);
-        }
-
         private static float GetEdgeProgress(
             ProceduralBranchVfxNodeData startNode,
             ProceduralBranchVfxNodeData endNode,
             float maxStep)
         {
-            if (GetNodeActivation(startNode.GenerationStep, maxStep) <= 0f)
+            if (ProceduralBranchMeshGenerator.GetNodeActivation(startNode.GenerationStep, maxStep) <= 0f)
             {
                 return 0f;
             }
@@ -193,7 +165,7 @@ namespace ProceduralStructures.Core
             ProceduralBranchVfxNodeData node = graph.Nodes[nodeIndex];
             float baseRadius = Math.Max(0f, node.StructuralRadius);
             float visibleMass = CalculateVisibleSubtreeMass(graph, children, nodeIndex, maxStep, visibleMassCache);
-            float selfGrowth = GetNodeActivation(node.GenerationStep, maxStep);
+            float selfGrowth = ProceduralBranchMeshGenerator.GetNodeActivation(node.GenerationStep, maxStep);
 
             float localWeight = Clamp01(settings.LocalThicknessWeight);
             float globalGrowth = MathF.Pow(
@@ -240,7 +212,7 @@ namespace ProceduralStructures.Core
                 return cache[nodeIndex];
             }
 
-            float result = GetNodeActivation(graph.Nodes[nodeIndex].GenerationStep, maxStep);
+            float result = ProceduralBranchMeshGenerator.GetNodeActivation(graph.Nodes[nodeIndex].GenerationStep, maxStep);
             foreach (int childIndex in children[nodeIndex])
             {
                 result += CalculateVisibleSubtreeMass(graph, children, childIndex, maxStep, cache);

@@ -36,7 +36,7 @@ namespace Assets.Code.ProceduralStructures
         /// Activation or progress at or above this counts as fully grown, which absorbs float
         /// rounding just below 1.
         /// </summary>
-        private const float FullVisibilityThreshold = 0.999f;
+        internal const float FullVisibilityThreshold = 0.999f;
 
         /// <summary>
         /// Rebuilds the mesh as tubes: one ring of vertices per grown node, with stitched quads
@@ -285,7 +285,7 @@ namespace Assets.Code.ProceduralStructures
         /// A node with step s grows in over the interval (s-1, s]. For s = 4, a max of 3.25 gives
         /// 0.25, and a max of 4 or more gives 1. An infinite or huge max means everything is shown.
         /// </summary>
-        private static float GetNodeActivation(
+        internal static float GetNodeActivation(
             int generationStep,
             float maxGenerationStep)
         {
