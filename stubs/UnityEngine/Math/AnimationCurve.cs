@@ -77,27 +77,6 @@ namespace UnityEngine
 
         public int length => m_Keys.Count;
 
-        public Keyframe this[int index] => m_Keys[index];
-
-        /// <summary>Adds a key with smooth tangents (slope through its neighbours, flat at the ends); gives its index, or -1 when a key already has that time.</summary>
-        public int AddKey(float time, float value)
-        {
-            int index = 0;
-            while (index < m_Keys.Count && m_Keys[index].time < time)
-                index++;
-            if (index < m_Keys.Count && m_Keys[index].time == time)
-                return -1;
-            m_Keys.Insert(index, new Keyframe(time, value));
-            if (index > 0 && index < m_Keys.Count - 1)
-            {
-                Keyframe prev = m_Keys[index - 1];
-                Keyframe next = m_Keys[index + 1];
-                float slope = (next.value - prev.value) / (next.time - prev.time);
-                m_Keys[index] = new Keyframe(time, value, slope, slope);
-            }
-            return index;
-        }
-
         /// <summary>The curve's value at time: the Hermite segment between the keys around it, the end key's value outside them.</summary>
         public float Evaluate(float time)
         {

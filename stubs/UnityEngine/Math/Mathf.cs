@@ -1,4 +1,4 @@
-// Stand-in for Unity's Mathf (UnityEngine): float math helpers as Unity defines them (clamped Lerp, banker's rounding, PerlinNoise in 0..1).
+// Stand-in for Unity's Mathf (UnityEngine): float math helpers as Unity defines them (clamped Lerp, banker's rounding, Approximately).
 using System;
 
 namespace UnityEngine
@@ -8,11 +8,10 @@ namespace UnityEngine
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI * 2f / 360f;
         public const float Rad2Deg = 1f / Deg2Rad;
-        public static readonly float Epsilon = float.Epsilon;
+        internal static readonly float Epsilon = float.Epsilon;
 
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
-        public static float Tan(float f) => (float)Math.Tan(f);
         public static float Acos(float f) => (float)Math.Acos(f);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
@@ -77,68 +76,5 @@ namespace UnityEngine
         /// <summary>Equal within a relative 1e-6 (or a few float epsilons near zero).</summary>
         public static bool Approximately(float a, float b) =>
             Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
-
-        /// <summary>2D gradient (Perlin) noise, about 0..1, 0.5 at integer lattice points.</summary>
-        public static float PerlinNoise(float x, float y)
-        {
-            int xi = (int)Math.Floor(x);
-            int yi = (int)Math.Floor(y);
-            float xf = x - xi;
-            float yf = y - yi;
-            xi &= 255;
-            yi &= 255;
-            float u = Fade(xf);
-            float v = Fade(yf);
-            int aa = Perm[Perm[xi] + yi];
-            int ab = Perm[Perm[xi] + yi + 1];
-            int ba = Perm[Perm[xi + 1] + yi];
-            int bb = Perm[Perm[xi + 1] + yi + 1];
-            float x1 = NoiseLerp(Grad(aa, xf, yf), Grad(ba, xf - 1f, yf), u);
-            float x2 = NoiseLerp(Grad(ab, xf, yf - 1f), Grad(bb, xf - 1f, yf - 1f), u);
-            float n = NoiseLerp(x1, x2, v); // about -1..1 with the gradients below
-            return Clamp01(n * 0.5f + 0.5f);
-        }
-
-        private static float Fade(float t) => t * t * t * (t * (t * 6f - 15f) + 10f);
-
-        private static float NoiseLerp(float a, float b, float t) => a + (b - a) * t;
-
-        private static float Grad(int hash, float x, float y)
-        {
-            switch (hash & 7)
-            {
-                case 0: return x + y;
-                case 1: return -x + y;
-                case 2: return x - y;
-                case 3: return -x - y;
-                case 4: return x;
-                case 5: return -x;
-                case 6: return y;
-                default: return -y;
-            }
-        }
-
-        private static readonly int[] Perm = BuildPermutation();
-
-        private static int[] BuildPermutation()
-        {
-            int[] p =
-            {
-                151, 160, 137, 91, 90, 15, 131, 13, 201, 95, 96, 53, 194, 233, 7, 225, 140, 36, 103, 30, 69, 142, 8, 99, 37, 240, 21, 10,
-                23, 190, 6, 148, 247, 120, 234, 75, 0, 26, 197, 62, 94, 252, 219, 203, 117, 35, 11, 32, 57, 177, 33, 88, 237, 149, 56, 87,
-                174, 20, 125, 136, 171, 168, 68, 175, 74, 165, 71, 134, 139, 48, 27, 166, 77, 146, 158, 231, 83, 111, 229, 122, 60, 211,
-                133, 230, 220, 105, 92, 41, 55, 46, 245, 40, 244, 102, 143, 54, 65, 25, 63, 161, 1, 216, 80, 73, 209, 76, 132, 187, 208,
-                89, 18, 169, 200, 196, 135, 130, 116, 188, 159, 86, 164, 100, 109, 198, 173, 186, 3, 64, 52, 217, 226, 250, 124, 123, 5,
-                202, 38, 147, 118, 126, 255, 82, 85, 212, 207, 206, 59, 227, 47, 16, 58, 17, 182, 189, 28, 42, 223, 183, 170, 213, 119,
-                248, 152, 2, 44, 154, 163, 70, 221, 153, 101, 155, 167, 43, 172, 9, 129, 22, 39, 253, 19, 98, 108, 110, 79, 113, 224, 232,
-                178, 185, 112, 104, 218, 246, 97, 228, 251, 34, 242, 193, 238, 210, 144, 12, 191, 179, 162, 241, 81, 51, 145, 235, 249, 14,
-                239, 107, 49, 192, 214, 31, 181, 199, 106, 157, 184, 84, 204, 176, 115, 121, 50, 45, 127, 4, 150, 254, 138, 236, 205, 93,
-                222, 114, 67, 29, 24, 72, 243, 141, 128, 195, 78, 66, 215, 61, 156, 180,
-            };
-            var perm = new int[512];
-            for (int i = 0; i < 512; i++)
-                perm[i] = p[i & 255];
-            return perm;
-        }
     }
 }

@@ -18,8 +18,8 @@ namespace UnityEngine
             set => this[row + column * 4] = value;
         }
 
-        /// <summary>Element by column-major index (row + column * 4).</summary>
-        public float this[int index]
+        // Element by column-major index (row + column * 4).
+        private float this[int index]
         {
             get
             {
@@ -44,8 +44,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public static Matrix4x4 zero => new Matrix4x4();
 
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
 
@@ -85,7 +83,7 @@ namespace UnityEngine
                         if (Math.Abs(m[r, col]) > Math.Abs(m[pivot, col]))
                             pivot = r;
                     if (Math.Abs(m[pivot, col]) < 1e-30)
-                        return zero;
+                        return new Matrix4x4();
                     if (pivot != col)
                         for (int c = 0; c < 4; c++)
                         {
@@ -120,17 +118,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Transforms a point with the full matrix, dividing by w (projective).</summary>
-        public Vector3 MultiplyPoint(Vector3 point)
-        {
-            float x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-            float y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-            float z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-            float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-            w = 1f / w;
-            return new Vector3(x * w, y * w, z * w);
-        }
-
         /// <summary>Transforms a point with the affine part (no projective divide).</summary>
         public Vector3 MultiplyPoint3x4(Vector3 point) => new Vector3(
             m00 * point.x + m01 * point.y + m02 * point.z + m03,
@@ -151,15 +138,6 @@ namespace UnityEngine
                     result[r, c] = lhs[r, 0] * rhs[0, c] + lhs[r, 1] * rhs[1, c] + lhs[r, 2] * rhs[2, c] + lhs[r, 3] * rhs[3, c];
             return result;
         }
-
-        public static Vector4 operator *(Matrix4x4 lhs, Vector4 vector) => new Vector4(
-            lhs.m00 * vector.x + lhs.m01 * vector.y + lhs.m02 * vector.z + lhs.m03 * vector.w,
-            lhs.m10 * vector.x + lhs.m11 * vector.y + lhs.m12 * vector.z + lhs.m13 * vector.w,
-            lhs.m20 * vector.x + lhs.m21 * vector.y + lhs.m22 * vector.z + lhs.m23 * vector.w,
-            lhs.m30 * vector.x + lhs.m31 * vector.y + lhs.m32 * vector.z + lhs.m33 * vector.w);
-
-        public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs) => lhs.Equals(rhs);
-        public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) => !lhs.Equals(rhs);
 
         public bool Equals(Matrix4x4 other)
         {
