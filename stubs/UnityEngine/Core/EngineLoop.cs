@@ -267,36 +267,24 @@ namespace UnityEngine
 
         // ---- Instantiate ----
 
-        internal static Object Clone(Object original, Vector3? position, Quaternion? rotation)
+        internal static Object Clone(Object original, Vector3 position, Quaternion rotation)
         {
-            if (original is GameObject || original is Component)
+            var srcGo = original is Component oc ? oc.gameObject : (GameObject)original;
+            var map = new Dictionary<Object, Object>();
+            s_Suspended++;
+            GameObject clone;
+            try
             {
-                var srcGo = original is Component oc ? oc.gameObject : (GameObject)original;
-                var map = new Dictionary<Object, Object>();
-                s_Suspended++;
-                GameObject clone;
-                try
-                {
-                    clone = CloneHierarchy(srcGo, null, map);
-                    clone.name = srcGo.name + "(Clone)";
-                    foreach (var (src, dst) in map.ToArray())
-                        if (src is Component c && c is not Transform) CopySerialized(c, dst, map);
-                    if (position.HasValue) clone.transform.position = position.Value;
-                    if (rotation.HasValue) clone.transform.rotation = rotation.Value;
-                }
-                finally { s_Suspended--; }
-                Refresh(clone);
-                return map[original];
+                clone = CloneHierarchy(srcGo, null, map);
+                clone.name = srcGo.name + "(Clone)";
+                foreach (var (src, dst) in map.ToArray())
+                    if (src is Component c && c is not Transform) CopySerialized(c, dst, map);
+                clone.transform.position = position;
+                clone.transform.rotation = rotation;
             }
-            var copy = original.CloneObject();
-            copy.name = original.name + "(Clone)";
-            if (copy is ScriptableObject so)
-            {
-                CopySerialized(original, so, new Dictionary<Object, Object>());
-                CallMessage(so, "Awake");
-                CallMessage(so, "OnEnable");
-            }
-            return copy;
+            finally { s_Suspended--; }
+            Refresh(clone);
+            return map[original];
         }
 
         private static GameObject CloneHierarchy(GameObject src, Transform parent, Dictionary<Object, Object> map)

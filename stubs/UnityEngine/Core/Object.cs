@@ -51,26 +51,10 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t) { if (IsAlive(obj)) EngineLoop.QueueDestroy(obj, t); }
         public static void DestroyImmediate(Object obj) { if (IsAlive(obj)) EngineLoop.DestroyNow(obj); }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)EngineLoop.Clone(original, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => (T)EngineLoop.Clone(original, position, rotation);
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => EngineLoop.FindObjects(typeof(T)).Cast<T>().ToArray();
-    }
-}
-
-namespace UnityEngine
-{
-    public partial class Object
-    {
-        internal Object CloneObject()
-        {
-            var copy = (Object)EngineLoop.CloneStandIn(this);
-            copy.m_InstanceID = ++s_NextInstanceID;
-            copy.m_Destroyed = false;
-            EngineLoop.Register(copy);
-            return copy;
-        }
     }
 }
