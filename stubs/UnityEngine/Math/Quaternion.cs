@@ -155,7 +155,7 @@ namespace UnityEngine
         }
 
         /// <summary>The rotation whose matrix has the columns r, u, f (orthonormal).</summary>
-        internal static Quaternion FromBasis(Vector3 r, Vector3 u, Vector3 f)
+        private static Quaternion FromBasis(Vector3 r, Vector3 u, Vector3 f)
         {
             float m00 = r.x, m10 = r.y, m20 = r.z;
             float m01 = u.x, m11 = u.y, m21 = u.z;
