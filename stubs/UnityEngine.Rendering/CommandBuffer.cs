@@ -11,7 +11,6 @@ namespace UnityEngine.Rendering
     {
         internal readonly List<string> commands = new List<string>();
         internal RTHandle colorTarget;
-        internal RTHandle depthTarget;
         private string _lastDrawState;
         private string _lastMaterialName;
 
@@ -20,7 +19,6 @@ namespace UnityEngine.Rendering
         internal void RecordTarget(RTHandle color, RTHandle depth)
         {
             colorTarget = color;
-            depthTarget = depth;
             commands.Add("SetRenderTarget " + Describe(color) + (depth != null ? " depth " + Describe(depth) : ""));
         }
 
