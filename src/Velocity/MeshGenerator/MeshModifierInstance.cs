@@ -8,7 +8,6 @@ namespace Velocity.MeshGenerator
         public MeshModifierInstance(IGeometricMeshModifier modifier)
         {
             Modifier = modifier;
-            Settings = modifier.CreateSettings();
         }
 
         public IGeometricMeshModifier Modifier { get; }
