@@ -10,9 +10,10 @@ namespace Velocity.MeshGenerator
     public static class MeshGeneratorPipeline
     {
         /// <summary>
-        /// Each enabled modifier is validated just before it runs, in list order, so an invalid
-        /// one throws its message and no mesh is made. Smooth normals are the generator's own (as
-        /// the modifiers left them); flat normals give each triangle its own three vertices.
+        /// The generator validates its settings as it builds. Each enabled modifier is validated
+        /// just before it runs, in list order, so an invalid one throws its message and no mesh is
+        /// made. Smooth normals are the generator's own (as the modifiers left them); flat normals
+        /// give each triangle its own three vertices.
         /// </summary>
         public static Mesh BuildMesh(
             IGeometricMeshGenerator generator,
@@ -20,20 +21,16 @@ namespace Velocity.MeshGenerator
             List<MeshModifierInstance> modifiers,
             MeshGeneratorOptions options)
         {
-            generator.Validate(settings);
             MeshData data = generator.BuildData(settings, options);
 
-            if (modifiers != null)
+            for (int i = 0; i < modifiers.Count; i++)
             {
-                for (int i = 0; i < modifiers.Count; i++)
-                {
-                    var modifier = modifiers[i];
-                    if (modifier == null || !modifier.Enabled)
-                        continue;
+                var modifier = modifiers[i];
+                if (!modifier.Enabled)
+                    continue;
 
-                    modifier.Modifier.Validate(modifier.Settings);
-                    modifier.Modifier.Apply(data, modifier.Settings);
-                }
+                modifier.Modifier.Validate(modifier.Settings);
+                modifier.Modifier.Apply(data, modifier.Settings);
             }
 
             if (!options.SmoothNormals)
