@@ -20,7 +20,7 @@ namespace UnityEngine
 
         private static readonly List<Object> s_Objects = new();
         private static readonly List<GameObject> s_Roots = new();
-        private static readonly List<(Object obj, float due)> s_DestroyQueue = new();
+        private static readonly List<Object> s_DestroyQueue = new();
         private static bool s_Loading;
         private static int s_Suspended;
 
@@ -71,9 +71,9 @@ namespace UnityEngine
             foreach (var mb in Behaviours())
                 if (mb.m_Started && mb.isActiveAndEnabled && !mb.m_Destroyed) CallMessage(mb, "LateUpdate");
             AfterLateUpdate?.Invoke();
-            var due = s_DestroyQueue.Where(d => d.due <= Time.time).ToList();
-            s_DestroyQueue.RemoveAll(d => d.due <= Time.time);
-            foreach (var d in due) if (!d.obj.m_Destroyed) DestroyNow(d.obj);
+            var pending = s_DestroyQueue.ToArray();
+            s_DestroyQueue.Clear();
+            foreach (var obj in pending) if (!obj.m_Destroyed) DestroyNow(obj);
             EndOfFrame?.Invoke();
             Input.s_Down.Clear();
         }
@@ -145,7 +145,7 @@ namespace UnityEngine
             foreach (var child in go.transform.m_Children.ToArray()) Refresh(child.gameObject);
         }
 
-        internal static void QueueDestroy(Object obj, float t) => s_DestroyQueue.Add((obj, Time.time + t));
+        internal static void QueueDestroy(Object obj) => s_DestroyQueue.Add(obj);
 
         internal static void DestroyNow(Object obj)
         {
