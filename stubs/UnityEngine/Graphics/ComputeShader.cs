@@ -48,8 +48,8 @@ namespace UnityEngine
 
         public override string ToString()
         {
-            string values = string.Join(", ", _values.Select(p => $"{p.Key}={Material.FormatValue(p.Value)}"));
-            string bindings = string.Join(", ", _bindings.Select(p => $"{p.Key}={Material.FormatValue(p.Value)}"));
+            string values = Material.FormatValues(_values);
+            string bindings = Material.FormatValues(_bindings);
             string recent = string.Join(" ", _dispatches.Skip(System.Math.Max(0, _dispatches.Count - 6)));
             return $"ComputeShader '{name}' values {{{values}}} bindings {{{bindings}}} dispatches={_dispatches.Count} [{recent}]";
         }

@@ -37,9 +37,13 @@ namespace UnityEngine
         private T GetValue<T>(string name, T fallback) => _values.TryGetValue(name, out var value) && value is T typed ? typed : fallback;
 
         public override string ToString() =>
-            $"Material '{name}' {{{string.Join(", ", _values.Select(p => $"{p.Key}={FormatValue(p.Value)}"))}}}";
+            $"Material '{name}' {{{FormatValues(_values)}}}";
 
-        internal static string FormatValue(object value) => value switch
+        /// <summary>Values set by name, as "name=value, ..." (shared by the stand-ins that keep values by name).</summary>
+        internal static string FormatValues(IEnumerable<KeyValuePair<string, object>> values) =>
+            string.Join(", ", values.Select(p => $"{p.Key}={FormatValue(p.Value)}"));
+
+        private static string FormatValue(object value) => value switch
         {
             null => "null",
             float f => f.ToString("G6", System.Globalization.CultureInfo.InvariantCulture),

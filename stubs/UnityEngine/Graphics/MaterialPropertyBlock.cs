@@ -1,6 +1,5 @@
 // Stand-in for Unity's MaterialPropertyBlock (UnityEngine): keeps the per-draw values set on it by name.
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -13,6 +12,6 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) => _values[name] = value;
 
         public override string ToString() =>
-            $"MaterialPropertyBlock {{{string.Join(", ", _values.Select(p => $"{p.Key}={Material.FormatValue(p.Value)}"))}}}";
+            $"MaterialPropertyBlock {{{Material.FormatValues(_values)}}}";
     }
 }
