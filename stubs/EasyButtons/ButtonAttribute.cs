@@ -6,8 +6,7 @@ namespace EasyButtons
     [AttributeUsage(AttributeTargets.Method)]
     public sealed partial class ButtonAttribute : Attribute
     {
-        public string Name { get; }
         public ButtonAttribute() { }
-        public ButtonAttribute(string name) { Name = name; }
+        public ButtonAttribute(string name) { }
     }
 }

@@ -22,7 +22,6 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction<T0>> m_Calls = new();
         public void AddListener(UnityAction<T0> call) => m_Calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => m_Calls.Remove(call);
         public void Invoke(T0 arg0) { foreach (var call in m_Calls.ToArray()) call(arg0); }
         public override string ToString() => $"UnityEvent<{typeof(T0).Name}> listeners={m_Calls.Count}";
     }
