@@ -91,8 +91,7 @@ namespace UnityEngine
         {
             string size = dimension == TextureDimension.Tex3D ? $"{width}x{height}x{volumeDepth}" : $"{width}x{height}";
             string flags = (enableRandomWrite ? " randomWrite" : "") + (antiAliasing > 1 ? $" msaa={antiAliasing}" : "");
-            string copied = CopiedFrom != null ? $" copiedFrom='{CopiedFrom}'" : "";
-            return $"RenderTexture '{name}' {dimension} {size} {format}{flags} {(_created ? "created" : "not created")}{copied}";
+            return $"RenderTexture '{name}' {dimension} {size} {format}{flags} {(_created ? "created" : "not created")}{CopiedFromText}";
         }
     }
 

@@ -26,8 +26,11 @@ namespace UnityEngine
         /// <summary>Set by Graphics.CopyTexture: the texture whose contents this one holds.</summary>
         internal string CopiedFrom { get; set; }
 
+        /// <summary>" copiedFrom='name'" once a copy was made into this texture, else empty.</summary>
+        private protected string CopiedFromText => CopiedFrom != null ? $" copiedFrom='{CopiedFrom}'" : "";
+
         public override string ToString() =>
-            $"{GetType().Name} '{name}' {width}x{height}{(CopiedFrom != null ? $" copiedFrom='{CopiedFrom}'" : "")}";
+            $"{GetType().Name} '{name}' {width}x{height}{CopiedFromText}";
     }
 
     public enum FilterMode
