@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.Code.ProceduralStructures;
+using UnityEngine;
 
 namespace ProceduralStructures.Core
 {
@@ -39,8 +40,8 @@ namespace ProceduralStructures.Core
                 graphMaxStep = Math.Max(graphMaxStep, node.GenerationStep);
             }
 
-            float minStep = Lerp(-1f, graphMaxStep, Clamp01(normalizedGrowthMin));
-            float maxStep = Lerp(-1f, graphMaxStep, Clamp01(normalizedGrowthMax));
+            float minStep = Mathf.Lerp(-1f, graphMaxStep, Mathf.Clamp01(normalizedGrowthMin));
+            float maxStep = Mathf.Lerp(-1f, graphMaxStep, Mathf.Clamp01(normalizedGrowthMax));
 
             // The core nodes carry no child lists, so children are read from the edges; edges
             // with an index outside the node list are skipped.
@@ -92,13 +93,13 @@ namespace ProceduralStructures.Core
                 {
                     Start = startNode.Position,
                     End = new Float3(
-                        Lerp(startNode.Position.X, endNode.Position.X, t),
-                        Lerp(startNode.Position.Y, endNode.Position.Y, t),
-                        Lerp(startNode.Position.Z, endNode.Position.Z, t)),
+                        Mathf.Lerp(startNode.Position.X, endNode.Position.X, t),
+                        Mathf.Lerp(startNode.Position.Y, endNode.Position.Y, t),
+                        Mathf.Lerp(startNode.Position.Z, endNode.Position.Z, t)),
                     StartMaxThickness = startMaxRadius,
-                    EndMaxThickness = Lerp(startMaxRadius, endMaxRadius, t),
+                    EndMaxThickness = Mathf.Lerp(startMaxRadius, endMaxRadius, t),
                     StartCurrentThickness = startRadius,
-                    EndCurrentThickness = Lerp(startRadius, endRadius, t),
+                    EndCurrentThickness = Mathf.Lerp(startRadius, endRadius, t),
                     // A growing edge is a tip by itself; a grown one is a tip until an edge leaves
                     // its end node.
                     IsLeafNow = !grown || !HasGrowingChild(graph, children, edge.EndNodeIndex, maxStep) ? 1u : 0u,
@@ -150,7 +151,7 @@ namespace ProceduralStructures.Core
                 return 0f;
             }
 
-            return Clamp01((maxStep - startStep) / (endStep - startStep));
+            return Mathf.Clamp01((maxStep - startStep) / (endStep - startStep));
         }
 
         private static float GetVisibleRadius(
@@ -167,7 +168,7 @@ namespace ProceduralStructures.Core
             float visibleMass = CalculateVisibleSubtreeMass(graph, children, nodeIndex, maxStep, visibleMassCache);
             float selfGrowth = ProceduralBranchMeshGenerator.GetNodeActivation(node.GenerationStep, maxStep);
 
-            float localWeight = Clamp01(settings.LocalThicknessWeight);
+            float localWeight = Mathf.Clamp01(settings.LocalThicknessWeight);
             float globalGrowth = MathF.Pow(
                 GetGlobalGrowth(graphMaxStep, maxStep),
                 Math.Max(0.01f, settings.GlobalThicknessExponent));
@@ -181,13 +182,13 @@ namespace ProceduralStructures.Core
             {
                 // The visible mass of the descendants against their full mass, held back by the
                 // downstream exponent, blended with the node's own growth.
-                float subtreeProgress = Clamp01(
+                float subtreeProgress = Mathf.Clamp01(
                     Math.Max(0f, visibleMass - selfGrowth) / Math.Max(0.0001f, node.SubtreeMass - 1f));
                 subtreeProgress = MathF.Pow(subtreeProgress, Math.Max(0.01f, settings.DownstreamThicknessExponent));
-                thicknessGrowth = Clamp01(selfGrowth * localWeight + subtreeProgress * (1f - localWeight)) * globalGrowth;
+                thicknessGrowth = Mathf.Clamp01(selfGrowth * localWeight + subtreeProgress * (1f - localWeight)) * globalGrowth;
             }
 
-            return Lerp(Math.Min(settings.SproutThickness, baseRadius), baseRadius, thicknessGrowth);
+            return Mathf.Lerp(Math.Min(settings.SproutThickness, baseRadius), baseRadius, thicknessGrowth);
         }
 
         private static float GetGlobalGrowth(int graphMaxStep, float maxStep)
@@ -197,7 +198,7 @@ namespace ProceduralStructures.Core
                 return maxStep >= 0f ? 1f : 0f;
             }
 
-            return Clamp01((maxStep + 1f) / (graphMaxStep + 1f));
+            return Mathf.Clamp01((maxStep + 1f) / (graphMaxStep + 1f));
         }
 
         private static float CalculateVisibleSubtreeMass(
@@ -220,16 +221,6 @@ namespace ProceduralStructures.Core
 
             cache[nodeIndex] = result;
             return result;
-        }
-
-        private static float Clamp01(float value)
-        {
-            return value < 0f ? 0f : value > 1f ? 1f : value;
-        }
-
-        private static float Lerp(float a, float b, float t)
-        {
-            return a + (b - a) * Clamp01(t);
         }
     }
 }
