@@ -333,10 +333,10 @@ namespace UnityEngine
             }
             var t = value.GetType();
             if (t.IsPrimitive || t.IsEnum || !t.IsDefined(typeof(SerializableAttribute), false)) return value;
+            if (t.Assembly == typeof(Object).Assembly) return t.IsValueType ? value : CloneStandIn(value);
             var clone = t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) == null
                 ? System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t)
                 : Activator.CreateInstance(t, true);
-            if (t.Assembly == typeof(Object).Assembly) return t.IsValueType ? value : CloneStandIn(value);
             CopySerialized(value, clone, map);
             return clone;
         }
