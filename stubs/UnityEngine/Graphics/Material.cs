@@ -1,4 +1,4 @@
-// Stand-in for Unity's Material (UnityEngine): keeps the shader and the values set on it by name.
+// Stand-in for Unity's Material (UnityEngine): named after its shader; keeps the values set on it by name.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -10,11 +10,8 @@ namespace UnityEngine
 
         public Material(Shader shader)
         {
-            this.shader = shader;
             name = shader != null ? shader.name : "";
         }
-
-        public Shader shader { get; set; }
 
         public Color color
         {

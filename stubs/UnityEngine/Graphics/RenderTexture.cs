@@ -134,7 +134,6 @@ namespace UnityEngine.Experimental.Rendering
 {
     public enum DefaultFormat
     {
-        LDR = 0,
         HDR = 1
     }
 }

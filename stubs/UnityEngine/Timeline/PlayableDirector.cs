@@ -44,15 +44,12 @@ namespace UnityEngine.Playables
 
     public enum PlayState
     {
-        Paused = 0,
-        Playing = 1
+        Paused = 0
     }
 
     public enum DirectorUpdateMode
     {
-        DSPClock = 0,
         GameTime = 1,
-        UnscaledGameTime = 2,
         Manual = 3
     }
 }
