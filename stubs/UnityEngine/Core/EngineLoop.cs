@@ -86,9 +86,14 @@ namespace UnityEngine
         public static IEnumerable<GameObject> AllGameObjects()
         {
             var list = new List<GameObject>();
-            void Walk(GameObject go) { list.Add(go); foreach (var c in go.transform.m_Children) Walk(c.gameObject); }
-            foreach (var root in s_Roots) Walk(root);
+            foreach (var root in s_Roots) AddSubtree(root, list);
             return list;
+        }
+
+        private static void AddSubtree(GameObject go, List<GameObject> list)
+        {
+            list.Add(go);
+            foreach (var c in go.transform.m_Children) AddSubtree(c.gameObject, list);
         }
 
         private static List<MonoBehaviour> Behaviours()
@@ -153,8 +158,7 @@ namespace UnityEngine
             {
                 case GameObject go:
                     var all = new List<GameObject>();
-                    void Walk(GameObject g) { all.Add(g); foreach (var c in g.transform.m_Children) Walk(c.gameObject); }
-                    Walk(go);
+                    AddSubtree(go, all);
                     foreach (var g in all)
                         foreach (var mb in g.m_Components.OfType<MonoBehaviour>())
                             if (mb.m_OnEnableCalled) { mb.m_OnEnableCalled = false; CallMessage(mb, "OnDisable"); }
