@@ -142,14 +142,15 @@ namespace Example
                 SetMember(target, path[index], Parse(text, MemberType(target, path[index])));
                 return target;
             }
-            var child = GetMember(target, path[index]);
+            var existing = GetMember(target, path[index]);
+            var child = existing;
             if (child == null)
             {
                 var type = MemberType(target, path[index]);
                 child = type.IsValueType ? Activator.CreateInstance(type) : MakeNew(type);
             }
             child = SetPath(child, path, index + 1, text);
-            if (child.GetType().IsValueType || GetMember(target, path[index]) == null) SetMember(target, path[index], child);
+            if (child.GetType().IsValueType || existing == null) SetMember(target, path[index], child);
             return target;
         }
 
