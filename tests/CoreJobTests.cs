@@ -2,6 +2,7 @@ using System;
 using Example;
 using UnityEngine;
 using Xunit;
+using static Tests.TestScene;
 
 namespace Tests
 {
@@ -9,9 +10,6 @@ namespace Tests
     public class CoreJobTests
     {
         private static Transform T(string name) => GameObject.Find(name).transform;
-
-        private static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
-            => Assert.True(Vector3.Distance(expected, actual) < tolerance, $"expected {expected}, got {actual}");
 
         private static void Same(Quaternion expected, Quaternion actual)
             => Assert.True(Math.Abs(Quaternion.Dot(expected, actual)) > 0.9999f, $"expected {expected.eulerAngles}, got {actual.eulerAngles}");

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using Assets.Melberex.Framework.Effects;
 using Assets.TheDemo.Scripts.CellularAutomata;
 using Assets.TheDemo.Scripts.General;
@@ -10,26 +9,13 @@ using UnityEngine.Playables;
 using Velocity.Code.EditorTools;
 using Velocity.Code.Util;
 using Xunit;
+using static Tests.TestScene;
 
 namespace Tests
 {
     /// <summary>Issue 3's jobs (meshes, GPU buffers, physics, audio, timeline, UI, VFX), run from the host as by hand, and the rules they rest on.</summary>
     public class EngineStandInJobTests
     {
-        private static T Get<T>(string name) => GameObject.Find(name).GetComponent<T>();
-
-        private static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
-            => Assert.True(Vector3.Distance(expected, actual) < tolerance, $"expected {expected}, got {actual}");
-
-        private static void Frames(int count)
-        {
-            for (int i = 0; i < count; i++)
-                EngineLoop.Step(1f / 60f);
-        }
-
-        private static object Field(object target, string name)
-            => target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-
         [Fact]
         public void CellularAutomaton_seeds_the_buffer_steps_on_the_gpu_and_binds_its_volume_texture()
         {
@@ -40,7 +26,7 @@ namespace Tests
             Assert.Matches(@"SimulateMoore\.TargetBuffer=ComputeBuffer Default count=4096 stride=4 nonZero=([1-9]\d*)", output);
             Assert.Contains("_VolumeTex=RenderTexture '' Tex3D 16x16x16 ARGBHalf randomWrite msaa=8 created", output);
             var info = Get<CellularAutomataSimulation>("CA").GetVolumeInfo();
-            Assert.Same(Field(Get<CellularAutomataSimulation>("CA"), "_resultTexture"), info.VolumeTexture);
+            Assert.Same(Field<object>(Get<CellularAutomataSimulation>("CA"), "_resultTexture"), info.VolumeTexture);
             Assert.Equal((16, 16, 16), (info.Width, info.Height, info.Depth));
         }
 
@@ -49,7 +35,7 @@ namespace Tests
         {
             Host.Run("+CA", "CellularAutomataSimulation", "_width=16", "_height=16", "_depth=16", "_computeShader=new", "_numStates=1", "@1");
             var cells = new uint[16 * 16 * 16];
-            ((ComputeBuffer)Field(Get<CellularAutomataSimulation>("CA"), "_targetBuffer")).GetData(cells);
+            Field<ComputeBuffer>(Get<CellularAutomataSimulation>("CA"), "_targetBuffer").GetData(cells);
             for (int i = 0; i < cells.Length; i++)
             {
                 int a = i / 256 - 8, b = i / 16 % 16 - 8, c = i % 16 - 8;
@@ -117,11 +103,11 @@ namespace Tests
             var map = new RenderTexture(64, 64, 0, RenderTextureFormat.ARGBFloat) { name = "VFXPositionMap" };
             var baker = new PositionTextureBaker(map, 64);
             baker.UpdateTexture(new List<Vector3> { Vector3.one, Vector3.up });
-            var shader = (ComputeShader)Field(baker, "_bakerShader");
+            var shader = Field<ComputeShader>(baker, "_bakerShader");
             Assert.Contains("dispatches=1 [kernel0(9,9,1)]", shader.ToString());
             Assert.Contains("values {dim=64}", shader.ToString());
             Assert.Contains("copiedFrom='RenderTexture'", map.ToString());
-            Assert.False(((ComputeBuffer)Field(baker, "_positionBuffer")).IsValid());
+            Assert.False(Field<ComputeBuffer>(baker, "_positionBuffer").IsValid());
         }
 
         [Fact]
@@ -372,7 +358,7 @@ namespace Tests
             var output = Host.Run("+X", "RaymarchSparseVoxelExtractor", "_colliderBuildMode=ChunkedGreedyBoxes", "_maxTotalColliders=2",
                 "_chunkGridSize=2,2,2", "@1");
             var extractor = Get<RaymarchSparseVoxelExtractor>("X");
-            var voxels = (List<RaymarchSparseVoxelExtractor.SparseVoxel>)Field(extractor, "_lastExtractedVoxels");
+            var voxels = Field<List<RaymarchSparseVoxelExtractor.SparseVoxel>>(extractor, "_lastExtractedVoxels");
             // Three chunks of two diagonal voxels each: two boxes a chunk, so later chunks exceed their limit.
             for (int chunk = 0; chunk < 3; chunk++)
             {
@@ -382,7 +368,7 @@ namespace Tests
 
             extractor.BuildCollidersFromLastExtraction();
             Assert.Equal(2, GameObject.Find("RaymarchVoxelColliders").transform.childCount);
-            Assert.Equal(2, (int)Field(extractor, "_lastGeneratedColliderCount"));
+            Assert.Equal(2, Field<int>(extractor, "_lastGeneratedColliderCount"));
         }
     }
 }

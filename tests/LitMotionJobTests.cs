@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using Assets.TheDemo.Scripts.General;
 using Example;
@@ -9,25 +8,19 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.VFX;
 using Xunit;
+using static Tests.TestScene;
 
 namespace Tests
 {
     /// <summary>Issue 5's jobs (the LitMotion samples and the tweened ASM26 parts) run from the host, and the tween rules they rest on.</summary>
     public class LitMotionJobTests
     {
-        private const float Dt = 1f / 60f;
-
         private static GameObject Go(string name) => GameObject.Find(name);
         private static float X(string name) => Go(name).transform.position.x;
-        private static float FloatOf(string name, string property) => Go(name).GetComponent<VisualEffect>().GetFloat(property);
+        private static float FloatOf(string name, string property) => Get<VisualEffect>(name).GetFloat(property);
 
         private static void Near(float expected, float actual, float tolerance = 2e-3f)
             => Assert.True(Math.Abs(expected - actual) < tolerance, $"expected {expected}, got {actual}");
-
-        private static void Steps(int frames)
-        {
-            for (int i = 0; i < frames; i++) EngineLoop.Step(Dt);
-        }
 
         // The host reads an array of references element by element: "field=null;null" then "field.0=#A" ...
         private static string[] Refs(string field, params string[] names)
@@ -60,19 +53,19 @@ namespace Tests
                              "targetTransform=#Cube", "targetSpriteRenderer=#Sprite", "targetText=#Label", "@150");
             Near(0f, X("Cube"));
             Assert.Contains("color=RGBA(0.500, 0.000, 0.500, 1.000)", output);
-            Assert.Equal("5", Go("Label").GetComponent<Text>().text);
-            Steps(150);
-            Assert.Equal(Color.blue, Go("Sprite").GetComponent<SpriteRenderer>().color);
-            Assert.Equal("10", Go("Label").GetComponent<Text>().text);
+            Assert.Equal("5", Get<Text>("Label").text);
+            Frames(150);
+            Assert.Equal(Color.blue, Get<SpriteRenderer>("Sprite").color);
+            Assert.Equal("10", Get<Text>("Label").text);
         }
 
         [Fact]
         public void Callback_sets_the_text_on_the_frame_the_two_second_motion_ends()
         {
             Run("+Cube", "+Label", "Text", "+S", "LitMotionSamples.Sample_0_Callback", "target=#Cube", "text=#Label", "@119");
-            Assert.Equal("", Go("Label").GetComponent<Text>().text);
-            Steps(1);
-            Assert.Equal("Complete!", Go("Label").GetComponent<Text>().text);
+            Assert.Equal("", Get<Text>("Label").text);
+            Frames(1);
+            Assert.Equal("Complete!", Get<Text>("Label").text);
             Near(5f, X("Cube"));
         }
 
@@ -85,7 +78,7 @@ namespace Tests
             Near(-5f + 10f * InOutSine(0.15f), X("B"));
             Near(-5f + 10f * InOutSine(0.05f), X("C"));
             Assert.Equal(0f, X("D")); // its 0.6 s wait writes nothing
-            Steps(138);
+            Frames(138);
             Assert.All(new[] { "A", "B", "C", "D", "E" }, n => Near(5f, X(n)));
         }
 
@@ -98,11 +91,11 @@ namespace Tests
             Near(-5f + 10f * outSineHalf, X("A"));
             Near(5f + 10f * outSineHalf, X("B"));
             Near(-5f + 2f * outSineHalf, X("C")); // on its way back
-            Steps(45);                                                                 // the third loop starts
+            Frames(45);                                                                 // the third loop starts
             Near(-5f, X("A"));
             Near(15f, X("B"));
             Near(-5f, X("C"));
-            Steps(300);
+            Frames(300);
             Near(5f, X("A"));
             Near(45f, X("B"));
             Near(-3f, X("C"));
@@ -126,7 +119,7 @@ namespace Tests
             Assert.Contains("T2 [active] position=(2.50, 0.00, 0.00) rotation=(0.00, 0.00, 135.00) scale=(1.00, 1.00, 1.00)", output);
             Near(1.375f, Go("T3").transform.localScale.x);
             Near(135f, Go("T3").transform.rotation.eulerAngles.z);
-            Steps(60);
+            Frames(60);
             Near(180f, Go("T3").transform.rotation.eulerAngles.z);
             Assert.Equal(new Vector3(1.5f, 1.5f, 1.5f), Go("T3").transform.localScale);
         }
@@ -140,7 +133,7 @@ namespace Tests
             Assert.Contains("color=RGBA(0.250, 0.750, 0.000, 1.000)", output);
 
             output = Run(scene, "@5", "^Space", "@30", "^Space", "@30"); // the last press comes after the flash ended
-            Assert.Equal(new Color(0, 1, 0), Go("Sprite").GetComponent<SpriteRenderer>().color);
+            Assert.Equal(new Color(0, 1, 0), Get<SpriteRenderer>("Sprite").color);
             Assert.Equal(Vector3.one, Go("Sprite").transform.localScale);
             Assert.DoesNotContain("Error", output);
         }
@@ -154,22 +147,22 @@ namespace Tests
                 "@1", ".ButtonEventTrigger", ":OnPointerDown=new", "@5");
             var rect = (RectTransform)Go("UI").transform;
             Assert.Equal(new Vector2(150, 20), rect.sizeDelta);
-            Go("UI").GetComponent<LitMotionSamples.ButtonEventTrigger>().OnPointerUp(null);
-            Steps(5);
+            Get<LitMotionSamples.ButtonEventTrigger>("UI").OnPointerUp(null);
+            Frames(5);
             Assert.Equal(new Vector2(160, 30), rect.sizeDelta);
 
-            var hover = Go("UI").GetComponent<LitMotionSamples.HoverEventTrigger>();
-            var fill = Go("UI").GetComponent<Image>();
+            var hover = Get<LitMotionSamples.HoverEventTrigger>("UI");
+            var fill = Get<Image>("UI");
             hover.OnPointerEnter(null);
-            Steps(3);
+            Frames(3);
             Near(0.5f, fill.fillAmount);
             Assert.Equal((int)Image.OriginHorizontal.Left, fill.fillOrigin);
-            Steps(3);
+            Frames(3);
             hover.OnPointerExit(null);
-            Steps(3);
+            Frames(3);
             Near(0.5f, fill.fillAmount);
             Assert.Equal((int)Image.OriginHorizontal.Right, fill.fillOrigin);
-            Steps(3);
+            Frames(3);
             Assert.Equal(0f, fill.fillAmount);
         }
 
@@ -178,15 +171,15 @@ namespace Tests
         {
             var output = Run(NoiseCubeScene, "@60");
             Assert.Contains("{BallRadiusMinMax=(0.75, 2.10)}", output); // half way from (0.5, 2.2) to (1, 2)
-            Steps(60);
-            Assert.False(Go("Fx").GetComponent<VisualEffect>().HasFloat("NoiseFrequency")); // its delay writes nothing
-            Steps(240);
+            Frames(60);
+            Assert.False(Get<VisualEffect>("Fx").HasFloat("NoiseFrequency")); // its delay writes nothing
+            Frames(240);
             Near(6f, FloatOf("Fx", "NoiseFrequency"));  // 6 s: half way from 2 to 10
-            Steps(30);
+            Frames(30);
             Near(10f, FloatOf("Fx", "NoiseFrequency"));
-            Steps(90);
+            Frames(90);
             Near(7.5f, FloatOf("Fx", "NoiseFrequency")); // 8 s: half way from 10 to 5
-            Steps(90);
+            Frames(90);
             Near(5f, FloatOf("Fx", "NoiseFrequency"));
         }
 
@@ -198,8 +191,8 @@ namespace Tests
             Near(0.15f, FloatOf("R1", "TurbulenceIntensity"));
             Near(0.05f, FloatOf("R2", "TurbulenceIntensity"));
             Near(1f, FloatOf("T0", "TurbulenceIntensity"));
-            Assert.False(Go("T2").GetComponent<VisualEffect>().HasFloat("TurbulenceIntensity"));
-            Near(10f + 200f * 0.25f, Go("Rot").GetComponent<RotateConstantlyAroundAxis>().Speed);
+            Assert.False(Get<VisualEffect>("T2").HasFloat("TurbulenceIntensity"));
+            Near(10f + 200f * 0.25f, Get<RotateConstantlyAroundAxis>("Rot").Speed);
         }
 
         [Fact]
@@ -215,8 +208,7 @@ namespace Tests
         // ---- the rules they rest on ----
 
         private static MotionHandle Handle(string field)
-            => (MotionHandle)typeof(LitMotionSamples.Sample_0_CancelAndComplete).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic)
-                .GetValue(Go("S").GetComponent<LitMotionSamples.Sample_0_CancelAndComplete>());
+            => Field<MotionHandle>(Get<LitMotionSamples.Sample_0_CancelAndComplete>("S"), field);
 
         [Fact]
         public void Ended_handles_are_inactive_and_refuse_Cancel_and_Complete_and_a_new_scene_ends_running_ones()
@@ -240,9 +232,9 @@ namespace Tests
             Run(NoiseCubeScene, "@360");
             Near(6f, FloatOf("Fx", "NoiseFrequency"));
             UnityEngine.Object.Destroy(Go("Part"));
-            Steps(1); // Destroy takes effect at the end of the frame
+            Frames(1); // Destroy takes effect at the end of the frame
             float last = FloatOf("Fx", "NoiseFrequency");
-            Steps(60);
+            Frames(60);
             Assert.Equal(last, FloatOf("Fx", "NoiseFrequency"));
         }
 
@@ -252,7 +244,7 @@ namespace Tests
             var output = Run(TreePortalsScene("R0", "R1"), "@750"); // RootVfx[2] is missing
             Assert.Single(Regex.Matches(output, "Error: IndexOutOfRangeException"));
             Near(0.25f, FloatOf("R0", "TurbulenceIntensity"));
-            Near(60f, Go("Rot").GetComponent<RotateConstantlyAroundAxis>().Speed);
+            Near(60f, Get<RotateConstantlyAroundAxis>("Rot").Speed);
         }
     }
 }

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using Velocity.MeshGenerator;
 using Xunit;
+using static Tests.TestScene;
 
 namespace Tests
 {
@@ -17,7 +18,7 @@ namespace Tests
         private static string[] Shape(int generator, params string[] more)
             => new[] { "+Shape", "RuntimeGeometricMeshGenerator", "GeneratorIndex=" + generator }.Concat(more).ToArray();
 
-        private static Mesh ShapeMesh() => GameObject.Find("Shape").GetComponent<MeshFilter>().sharedMesh;
+        private static Mesh ShapeMesh() => Get<MeshFilter>("Shape").sharedMesh;
 
         private static Mesh Build(int generator, params string[] more)
         {
@@ -33,9 +34,6 @@ namespace Tests
             { "HelicoidSettings.Turns=0", "HelicoidSettings.LengthSegments=8", "HelicoidSettings.WidthSegments=4" };
 
         private static Vector3 Extents(Mesh mesh) => mesh.bounds.max - mesh.bounds.center;
-
-        private static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-4f)
-            => Assert.True(Vector3.Distance(expected, actual) < tolerance, $"expected {expected}, got {actual}");
 
         private static void AssertWellFormed(Mesh mesh, string name)
         {
@@ -193,7 +191,7 @@ namespace Tests
             // Built at frame 1; the change at frame 3 is 1/30 s later, under 1/20 s, so it waits a frame.
             Host.Run(Shape(0, "@2", "TorusSettings.MajorRadius=2", "@1"));
             Assert.Equal(1.35f, Extents(ShapeMesh()).x, 3);
-            EngineLoop.Step(1f / 60f);
+            Frames(1);
             Assert.Equal(2.35f, Extents(ShapeMesh()).x, 3);
 
             Host.Run(Shape(0, "MaxUpdatesPerSecond=0", "@2", "TorusSettings.MajorRadius=2", "@1"));
@@ -201,8 +199,8 @@ namespace Tests
 
             // A script edit with no OnValidate is caught by the fingerprint; the old mesh is destroyed.
             var old = ShapeMesh();
-            GameObject.Find("Shape").GetComponent<RuntimeGeometricMeshGenerator>().TorusSettings.MinorRadius = .5f;
-            EngineLoop.Step(1f / 60f);
+            Get<RuntimeGeometricMeshGenerator>("Shape").TorusSettings.MinorRadius = .5f;
+            Frames(1);
             Assert.Equal(.5f, Extents(ShapeMesh()).y, 3);
             Assert.True(old == null);
         }

@@ -1,24 +1,15 @@
-using System.Reflection;
 using System.Text.RegularExpressions;
 using Example;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Xunit;
+using static Tests.TestScene;
 
 namespace Tests
 {
     /// <summary>Issue 9's jobs: the glitch and domain-warp drivers, and RecolorizeFullscreen's gradient texture.</summary>
     public class PostProcessEffectTests
     {
-        private static T Effect<T>() where T : VolumeComponent
-        {
-            Assert.True(GameObject.Find("Fx").GetComponent<Volume>().profile.TryGet(out T effect));
-            return effect;
-        }
-
-        // Unity's EaseInOut(0, 0, 1, 1) is the smoothstep 3t² - 2t³.
-        private static float Ease(float t) => t * t * (3f - 2f * t);
-
         [Fact]
         public void DirectionalGlitchAnimator_swings_to_the_clamped_signed_peak_and_rests_at_zero_unrendered()
         {
@@ -82,9 +73,7 @@ namespace Tests
             "+Fx", "Volume", "profile=new", "profile.components.0=new:RecolorizeFullscreen", "profile.components.0.Enabled.value=true",
         };
 
-        private static string GradientTexture() =>
-            typeof(RecolorizeFullscreen).GetField("_gradientTexture", BindingFlags.Instance | BindingFlags.NonPublic)
-                .GetValue(Effect<RecolorizeFullscreen>()).ToString();
+        private static string GradientTexture() => Field<object>(Effect<RecolorizeFullscreen>(), "_gradientTexture").ToString();
 
         [Fact]
         public void RecolorizeFullscreen_bakes_its_gradient_once_and_Render_sets_texture_intensity_and_input()
@@ -110,7 +99,7 @@ namespace Tests
             Effect<RecolorizeFullscreen>().Gradient.value.SetKeys(
                 new[] { new GradientColorKey { color = Color.red, time = 0f }, new GradientColorKey { color = Color.blue, time = 1f } },
                 new[] { new GradientAlphaKey { alpha = 1f, time = 0f }, new GradientAlphaKey { alpha = 1f, time = 1f } });
-            EngineLoop.Step(1f / 60f);
+            Frames(1);
             Assert.Contains("first=RGBA(1.000, 0.000, 0.000, 1.000) last=RGBA(0.000, 0.000, 1.000, 1.000)", GradientTexture());
         }
     }

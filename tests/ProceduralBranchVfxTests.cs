@@ -11,6 +11,7 @@ using Xunit;
 using static Tests.ProceduralStructureTests;
 using CoreSampler = ProceduralStructures.Core.ProceduralBranchVfxEdgeSampler;
 using Settings = ProceduralStructures.Core.ProceduralBranchVfxSamplingSettings;
+using static Tests.TestScene;
 
 namespace Tests
 {
@@ -44,7 +45,7 @@ namespace Tests
             var provider = GameObject.Find("Fx").GetComponents<MonoBehaviour>().Single(m => m.GetType().Name == "VFXNodeDataProvider");
             var nodes = Field<SCNodeGraphAsset>(provider, "_graphAsset").Nodes;
             nodes.AddRange(new[] { new SCNode(Vector3.zero, -1, -1), new SCNode(Vector3.up, 0, 0), new SCNode(new Vector3(1, 2, 0), 1, 1) });
-            EngineLoop.Step(1f / 60f);
+            Frames(1);
 
             var buffer = (GraphicsBuffer)provider.GetType().GetMethod("GetNodeConnectionBuffer").Invoke(provider, null);
             Assert.Equal(2, buffer.count);

@@ -9,17 +9,13 @@ using ProceduralStructures.Core;
 using UnityEngine;
 using UnityEngine.VFX;
 using Xunit;
+using static Tests.TestScene;
 
 namespace Tests
 {
     /// <summary>Issue 7's tree jobs (bootstrap, graph providers, branch mesh, attractor sources, exporter) and the static rules they rest on.</summary>
     public class ProceduralStructureTests
     {
-        internal static T Get<T>(string gameObject) => GameObject.Find(gameObject).GetComponent<T>();
-
-        internal static T Field<T>(object target, string name) =>
-            (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-
         private static int Vertices(string gameObject) => Get<MeshFilter>(gameObject).sharedMesh.vertexCount;
 
         private static ProceduralBranchGraph TryGraph(IProceduralBranchGraphProvider provider)

@@ -4,22 +4,14 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
 using Xunit;
+using static Tests.TestScene;
 
 namespace Tests
 {
     /// <summary>Issue 4's jobs, run from the host as by hand: volume effects, their animators, the custom pass, dynamic resolution.</summary>
     public class RenderPipelineJobTests
     {
-        private static T Effect<T>(string volume = "Fx") where T : VolumeComponent
-        {
-            Assert.True(GameObject.Find(volume).GetComponent<Volume>().profile.TryGet(out T effect));
-            return effect;
-        }
-
         private static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
-
-        // Unity's EaseInOut(0, 0, 1, 1) is the smoothstep 3t² - 2t³.
-        private static float Ease(float t) => t * t * (3f - 2f * t);
 
         private static readonly string[] BlurVolume = { "+Fx", "Volume", "profile=new", "profile.components.0=new:TransitionBlur" };
 
@@ -60,8 +52,7 @@ namespace Tests
             var blur = Effect<TransitionBlur>();
             Assert.True(blur.IsActive());
             Object.Destroy(GameObject.Find("Fx"));
-            EngineLoop.Step(1f / 60f);
-            EngineLoop.Step(1f / 60f);
+            Frames(2);
             Assert.False(blur.IsActive()); // Cleanup dropped the material
         }
 
@@ -157,7 +148,7 @@ namespace Tests
             Assert.True(chromatic.active); // mid cycle
             Assert.False(lens.active);
             Assert.Equal(0f, lens.intensity.value);
-            for (int i = 0; i < 80; i++) EngineLoop.Step(1f / 60f);
+            Frames(80);
             Assert.False(chromatic.active);
             Assert.Equal(0f, chromatic.intensity.value);
         }
@@ -168,7 +159,7 @@ namespace Tests
             Host.Run(Lens[0], Lens[1], Lens[2], Lens[3], Lens[4], "ChromaticAberrationAnimator", "volume=#Fx",
                      "LensDistortionAnimator", "volume=#Fx", "useUnscaledTime=false", "@1");
             Time.timeScale = 0f;
-            for (int i = 0; i < 44; i++) EngineLoop.Step(1f / 60f);
+            Frames(44);
             Assert.Equal(1f, Effect<UnityEngine.Rendering.HighDefinition.ChromaticAberration>().intensity.value, 3);
             Assert.Equal(Ease(2f / 90f), Effect<UnityEngine.Rendering.HighDefinition.LensDistortion>().intensity.value, 4);
         }

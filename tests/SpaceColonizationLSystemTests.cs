@@ -7,6 +7,7 @@ using Assets.TheDemo.Scripts.SpaceColonization;
 using Example;
 using UnityEngine;
 using Xunit;
+using static Tests.TestScene;
 
 namespace Tests
 {
@@ -18,12 +19,7 @@ namespace Tests
         private static object Call(object target, string method, params object[] args)
             => target.GetType().GetMethod(method, Any).Invoke(target, args);
 
-        private static T C<T>(string name) where T : Component => GameObject.Find(name).GetComponent<T>();
-
-        private static Mesh MeshOf(string name) => C<MeshFilter>(name).sharedMesh;
-
-        private static void Near(Vector3 expected, Vector3 actual)
-            => Assert.True(Vector3.Distance(expected, actual) < 1e-4f, $"expected {expected}, got {actual}");
+        private static Mesh MeshOf(string name) => Get<MeshFilter>(name).sharedMesh;
 
         private static readonly string[] Tree =
             { "+Tree", "SpaceColonizationBehaviour", "_system=new:SCTreeBuilder", "_system._treeRootPosition=0,0,0", "_system._treeBoundsRange=5" };
@@ -47,10 +43,10 @@ namespace Tests
         public void SpaceColonizationBehaviour_grows_each_builder_into_a_branch_graph(int roots, string[] items)
         {
             Host.Run(items);
-            var behaviour = C<SpaceColonizationBehaviour>("Tree");
-            var system = typeof(SpaceColonizationBehaviour).GetField("_system", Any).GetValue(behaviour);
+            var behaviour = Get<SpaceColonizationBehaviour>("Tree");
+            var system = Field<object>(behaviour, "_system");
             if (system is SCMeshMoldBuilder) // the host gives no mesh asset: the inspector's drag and drop of the sphere's mesh
-                system.GetType().GetField("_mesh", Any).SetValue(system, C<MeshFilter>("Mold").sharedMesh);
+                system.GetType().GetField("_mesh", Any).SetValue(system, Get<MeshFilter>("Mold").sharedMesh);
             Call(behaviour, "Initialize");
             Assert.Equal(roots, behaviour.Nodes.Count);
             Call(behaviour, "Simulate1000");
@@ -72,7 +68,7 @@ namespace Tests
         public void SCMeshGeneratorComponent_GenerateMesh_joins_each_node_ring_to_its_parent_ring()
         {
             Host.Run(Tree.Concat(new[] { ":Initialize", ":Simulate1000", "SCMeshGeneratorComponent", "_colonizer=#Tree", "_numVerticesPerNode=6", ":GenerateMesh" }).ToArray());
-            int count = C<SpaceColonizationBehaviour>("Tree").Nodes.Count;
+            int count = Get<SpaceColonizationBehaviour>("Tree").Nodes.Count;
             var mesh = MeshOf("Tree");
             Assert.Equal(count * 6, mesh.vertexCount);
             Assert.Equal((count - 1) * 6 * 2 * 3, mesh.triangles.Length);
@@ -84,22 +80,22 @@ namespace Tests
             string[] Playback(string frames) => new[] { "--dt", "0.25" }.Concat(Tree).Concat(new[] { ":Initialize", ":Simulate1000",
                 "SCMeshGeneratorComponent", "_colonizer=#Tree", "_simulationDepthPerSecond=4", "_maxSimulationDepth=9", ":Simulate", frames }).ToArray();
             Host.Run(Playback("@5"));
-            var nodes = C<SpaceColonizationBehaviour>("Tree").Nodes;
+            var nodes = Get<SpaceColonizationBehaviour>("Tree").Nodes;
             Assert.True(nodes.Max(n => n.Depth) > 9);
             Assert.Equal(nodes.Count(n => n.Depth <= 5) * 12, MeshOf("Tree").vertexCount);
 
             Host.Run(Playback("@20"));
-            nodes = C<SpaceColonizationBehaviour>("Tree").Nodes;
+            nodes = Get<SpaceColonizationBehaviour>("Tree").Nodes;
             Assert.Equal(nodes.Count(n => n.Depth <= 9) * 12, MeshOf("Tree").vertexCount);
-            Assert.False((bool)typeof(SCMeshGeneratorComponent).GetField("_simulationEnabled", Any).GetValue(C<SCMeshGeneratorComponent>("Tree")));
+            Assert.False(Field<bool>(Get<SCMeshGeneratorComponent>("Tree"), "_simulationEnabled"));
         }
 
         [Fact]
         public void SCMeshGeneratorComponent_loads_nodes_from_the_graph_asset_without_a_colonizer()
         {
             Host.Run("+Grown", "SCMeshGeneratorComponent", "_loadGraphFromAsset=true", "_graphAsset=new", "_numVerticesPerNode=4");
-            var generator = C<SCMeshGeneratorComponent>("Grown");
-            var asset = (SCNodeGraphAsset)typeof(SCMeshGeneratorComponent).GetField("_graphAsset", Any).GetValue(generator);
+            var generator = Get<SCMeshGeneratorComponent>("Grown");
+            var asset = Field<SCNodeGraphAsset>(generator, "_graphAsset");
             asset.Nodes = new List<SCNode> { new SCNode(Vector3.zero, -1, -1), new SCNode(Vector3.up, 0, 0), new SCNode(Vector3.up * 2, 1, 1) };
             Call(generator, "GenerateMesh");
             Assert.Equal(12, MeshOf("Grown").vertexCount);
@@ -111,7 +107,7 @@ namespace Tests
         {
             Host.Run("+Vines", "SpaceColonizationBehaviour", "_system=new:SCGroundVinesBuilder", "_system._numberOfRootNodes=3", ":Initialize",
                      "SCMeshGeneratorComponent", "_colonizer=#Vines", "_numVerticesPerNode=4", "_minThickness=0.25", ":GenerateMesh");
-            var nodes = C<SpaceColonizationBehaviour>("Vines").Nodes;
+            var nodes = Get<SpaceColonizationBehaviour>("Vines").Nodes;
             var vertices = MeshOf("Vines").vertices;
             Assert.Equal(12, vertices.Length);
             for (int i = 0; i < vertices.Length; i++)

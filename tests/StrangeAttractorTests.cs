@@ -9,6 +9,7 @@ using Example;
 using UnityEngine;
 using Velocity.Code.Util;
 using Xunit;
+using static Tests.TestScene;
 
 namespace Tests
 {
@@ -24,8 +25,8 @@ namespace Tests
                                 $"_numParticles={Count}", "_skipInitialParticles=100" }
                         .Concat(settings).Append("AttractorProvider=#Attr").Concat(after).ToArray());
 
-        private static StrangeAttractorProvider Provider => GameObject.Find("Attr").GetComponent<StrangeAttractorProvider>();
-        private static ParticlePathTraverser Traverser => GameObject.Find("Attr").GetComponent<ParticlePathTraverser>();
+        private static StrangeAttractorProvider Provider => Get<StrangeAttractorProvider>("Attr");
+        private static ParticlePathTraverser Traverser => Get<ParticlePathTraverser>("Attr");
         private static int Lines(string output, string line) => Regex.Matches(output, "^" + Regex.Escape(line) + "\r?$", RegexOptions.Multiline).Count;
 
         private static List<Vector3> Lorenz(int count, int skip, float rho = 28f)

@@ -1,0 +1,36 @@
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Rendering;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>What several test files need after a Host.Run: a component by its object's name, a private field, more frames, a volume's effect.</summary>
+    internal static class TestScene
+    {
+        internal static T Get<T>(string gameObject) => GameObject.Find(gameObject).GetComponent<T>();
+
+        internal static T Field<T>(object target, string name) =>
+            (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+
+        /// <summary>More frames of 1/60 s after the host's run.</summary>
+        internal static void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+                EngineLoop.Step(1f / 60f);
+        }
+
+        internal static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-4f)
+            => Assert.True(Vector3.Distance(expected, actual) < tolerance, $"expected {expected}, got {actual}");
+
+        /// <summary>The effect of that type in the profile of the Volume on the named object.</summary>
+        internal static T Effect<T>(string volume = "Fx") where T : VolumeComponent
+        {
+            Assert.True(GameObject.Find(volume).GetComponent<Volume>().profile.TryGet(out T effect));
+            return effect;
+        }
+
+        /// <summary>Unity's EaseInOut(0, 0, 1, 1) is the smoothstep 3t² - 2t³.</summary>
+        internal static float Ease(float t) => t * t * (3f - 2f * t);
+    }
+}
