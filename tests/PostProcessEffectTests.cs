@@ -78,7 +78,7 @@ namespace Tests
         [Fact]
         public void RecolorizeFullscreen_bakes_its_gradient_once_and_Render_sets_texture_intensity_and_input()
         {
-            var output = Host.Run(Recolor[0], Recolor[1], Recolor[2], Recolor[3], Recolor[4], "profile.components.0.Intensity.value=0.75", "@5");
+            var output = Host.Run(With(Recolor, "profile.components.0.Intensity.value=0.75", "@5"));
             Assert.Single(Regex.Matches(output, "Material created successfully"));
             Assert.Single(Regex.Matches(output, "Updated gradient texture 256x1"));
             Assert.Contains("CommandBuffer 'RecolorizeFullscreen' [DrawFullScreen 'Hidden/Shader/RecolorizeFullscreen' pass 0 -> CameraColor B 1920x1080]", output);
@@ -90,8 +90,8 @@ namespace Tests
         [Fact]
         public void RecolorizeFullscreen_rebuilds_its_texture_when_the_resolution_mode_or_keys_change()
         {
-            var output = Host.Run(Recolor[0], Recolor[1], Recolor[2], Recolor[3], Recolor[4], "@2",
-                                  "profile.components.0.gradientResolution.value=100", "@2", "profile.components.0.Gradient.value.mode=Fixed", "@2");
+            var output = Host.Run(With(Recolor, "@2", "profile.components.0.gradientResolution.value=100", "@2",
+                                       "profile.components.0.Gradient.value.mode=Fixed", "@2"));
             Assert.Equal(3, Regex.Matches(output, "Updated gradient texture").Count);
             Assert.Contains("Updated gradient texture 100x1", output);
             Assert.StartsWith("Texture2D 'GradientTexture' 100x1 100 pixels first=RGBA(0.000, 0.000, 0.000, 0.000)", GradientTexture());

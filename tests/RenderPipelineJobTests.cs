@@ -19,8 +19,7 @@ namespace Tests
         public void TransitionBlurAnimator_drives_strength_on_a_triangle_wave_and_Render_records_the_blur_passes()
         {
             // 0.5 s into a 1.5 s cycle: the wave is at 2/3, strength = Ease(2/3); radius = 6 * strength * 3, x3 in round three.
-            var output = Host.Run(new[] { "+Fx", "Volume", "profile=new", "profile.components.0=new:TransitionBlur",
-                                          "TransitionBlurAnimator", "volume=#Fx", "@30" });
+            var output = Host.Run(With(BlurVolume, "TransitionBlurAnimator", "volume=#Fx", "@30"));
             var blur = Effect<TransitionBlur>();
             Assert.True(blur.enabled.value);
             Assert.Equal(Ease(2f / 3f), blur.strength.value, 3);
@@ -34,12 +33,11 @@ namespace Tests
         [Fact]
         public void TransitionBlurAnimator_restarts_each_loop_at_zero_and_without_loop_stops_disabled()
         {
-            Host.Run(BlurVolume[0], BlurVolume[1], BlurVolume[2], BlurVolume[3], "TransitionBlurAnimator", "volume=#Fx", "cycleDuration=1", "@75");
+            Host.Run(With(BlurVolume, "TransitionBlurAnimator", "volume=#Fx", "cycleDuration=1", "@75"));
             // The loop restarted after frame 61 (60 steps of 1/60 s fall just short of 1 s), so 14 frames in.
             Assert.Equal(Ease(1f - System.Math.Abs(14f / 60f * 2f - 1f)), Effect<TransitionBlur>().strength.value, 3);
 
-            var output = Host.Run(BlurVolume[0], BlurVolume[1], BlurVolume[2], BlurVolume[3],
-                                  "TransitionBlurAnimator", "volume=#Fx", "cycleDuration=1", "loop=false", "@70");
+            var output = Host.Run(With(BlurVolume, "TransitionBlurAnimator", "volume=#Fx", "cycleDuration=1", "loop=false", "@70"));
             Assert.Contains("TransitionBlur {enabled=False (override), strength=0 (override),", output);
             Assert.Contains("} not rendered", output);
         }
@@ -47,8 +45,7 @@ namespace Tests
         [Fact]
         public void TransitionBlur_is_cleaned_up_when_its_volume_is_destroyed()
         {
-            Host.Run(BlurVolume[0], BlurVolume[1], BlurVolume[2], BlurVolume[3],
-                     "profile.components.0.enabled.value=true", "profile.components.0.strength.value=0.5", "@1");
+            Host.Run(With(BlurVolume, "profile.components.0.enabled.value=true", "profile.components.0.strength.value=0.5", "@1"));
             var blur = Effect<TransitionBlur>();
             Assert.True(blur.IsActive());
             Object.Destroy(GameObject.Find("Fx"));
@@ -61,13 +58,11 @@ namespace Tests
         {
             var blur = new[] { "+Fx", "Volume", "profile=new", "profile.components.0=new:TransitionBlur", "profile.components.0.enabled.value=true",
                                "profile.components.0.strength.value=0.5", "profile.components.0.iterations.value=1" };
-            var half = Host.Run(blur[0], blur[1], blur[2], blur[3], blur[4], blur[5], blur[6],
-                                "+Res", "Code.General.ForceDynamicResolution", "Percentage=50", "@1");
+            var half = Host.Run(With(blur, "+Res", "Code.General.ForceDynamicResolution", "Percentage=50", "@1"));
             Assert.Contains("pass 0 -> TransitionBlur Temp A 960x540", half);
             Assert.Contains("_BlurRadius=9,", half); // strength 0.5, maxRadius 6, downsample 3
 
-            var quarter = Host.Run(blur[0], blur[1], blur[2], blur[3], blur[4], blur[5], blur[6],
-                                   "+Res", "Code.General.ForceDynamicResolution", "Percentage=50", "@1", "Percentage=25", "@1");
+            var quarter = Host.Run(With(blur, "+Res", "Code.General.ForceDynamicResolution", "Percentage=50", "@1", "Percentage=25", "@1"));
             Assert.Contains("pass 0 -> TransitionBlur Temp A 480x270", quarter);
             Assert.Contains("pass 1 -> CameraColor B 480x270", quarter);
         }
@@ -128,8 +123,8 @@ namespace Tests
         [Fact]
         public void Chromatic_and_lens_animators_peak_mid_cycle_through_Override_and_keep_the_sign()
         {
-            Host.Run(Lens[0], Lens[1], Lens[2], Lens[3], Lens[4], "ChromaticAberrationAnimator", "volume=#Fx", "maxIntensity=3",
-                     "LensDistortionAnimator", "volume=#Fx", "maxIntensity=-0.5", "@45");
+            Host.Run(With(Lens, "ChromaticAberrationAnimator", "volume=#Fx", "maxIntensity=3",
+                          "LensDistortionAnimator", "volume=#Fx", "maxIntensity=-0.5", "@45"));
             var chromatic = Effect<UnityEngine.Rendering.HighDefinition.ChromaticAberration>();
             var lens = Effect<UnityEngine.Rendering.HighDefinition.LensDistortion>();
             Assert.True(chromatic.active && chromatic.intensity.overrideState);
@@ -141,8 +136,8 @@ namespace Tests
         [Fact]
         public void Chromatic_and_lens_animators_rest_inactive_at_zero_after_a_single_cycle_or_Stop()
         {
-            Host.Run(Lens[0], Lens[1], Lens[2], Lens[3], Lens[4], "ChromaticAberrationAnimator", "volume=#Fx", "loop=false",
-                     "LensDistortionAnimator", "volume=#Fx", "@20", ":Stop", "@20");
+            Host.Run(With(Lens, "ChromaticAberrationAnimator", "volume=#Fx", "loop=false",
+                          "LensDistortionAnimator", "volume=#Fx", "@20", ":Stop", "@20"));
             var chromatic = Effect<UnityEngine.Rendering.HighDefinition.ChromaticAberration>();
             var lens = Effect<UnityEngine.Rendering.HighDefinition.LensDistortion>();
             Assert.True(chromatic.active); // mid cycle
@@ -156,8 +151,8 @@ namespace Tests
         [Fact]
         public void Chromatic_and_lens_animators_run_on_unscaled_time_unless_told_otherwise()
         {
-            Host.Run(Lens[0], Lens[1], Lens[2], Lens[3], Lens[4], "ChromaticAberrationAnimator", "volume=#Fx",
-                     "LensDistortionAnimator", "volume=#Fx", "useUnscaledTime=false", "@1");
+            Host.Run(With(Lens, "ChromaticAberrationAnimator", "volume=#Fx",
+                          "LensDistortionAnimator", "volume=#Fx", "useUnscaledTime=false", "@1"));
             Time.timeScale = 0f;
             Frames(44);
             Assert.Equal(1f, Effect<UnityEngine.Rendering.HighDefinition.ChromaticAberration>().intensity.value, 3);

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -8,6 +9,9 @@ namespace Tests
     /// <summary>What several test files need after a Host.Run: a component by its object's name, a private field, more frames, a volume's effect.</summary>
     internal static class TestScene
     {
+        /// <summary>A scene's items with more after them, for Host.Run.</summary>
+        internal static string[] With(string[] scene, params string[] more) => scene.Concat(more).ToArray();
+
         internal static T Get<T>(string gameObject) => GameObject.Find(gameObject).GetComponent<T>();
 
         internal static T Field<T>(object target, string name) =>
