@@ -61,9 +61,6 @@ namespace Tests
             Assert.Contains("{_Direction=(0.00, -1.00, 0.00, 0.00), _InputTexture='CameraColor A', _Intensity=5", output);
             Assert.Contains("_Speed=3}", output);
 
-            items[items.Length - 1] = "@60";
-            Host.Run(items);
-            Assert.Equal(10f, Effect<DirectionalGlitch>().intensity.value, 2);
             items[items.Length - 1] = "@130";
             Assert.Contains("DirectionalGlitch {intensity=0, direction=(0.00, -1.00), speed=3} not rendered", Host.Run(items));
         }

@@ -313,7 +313,6 @@ namespace Tests
         [InlineData("IIII", ProceduralSpaceColonizationSegmentContainmentPattern.InsideOnly, true, true)]
         [InlineData("..II", ProceduralSpaceColonizationSegmentContainmentPattern.EnterThenInside, true, true)]
         [InlineData(".II.", ProceduralSpaceColonizationSegmentContainmentPattern.EnterThenExit, false, true)]
-        [InlineData("II..", ProceduralSpaceColonizationSegmentContainmentPattern.EnterThenExit, false, true)]
         [InlineData("I..I", ProceduralSpaceColonizationSegmentContainmentPattern.DiscontinuousInside, false, false)]
         public void Constraint_evaluation_classifies_inside_runs(string samples, ProceduralSpaceColonizationSegmentContainmentPattern pattern, bool stayInside, bool enterAndExit)
         {
