@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -82,6 +83,8 @@ namespace Example
                 }
                 EngineLoop.Loading = false;
                 PrintScene(output);
+                string drawn = Drawing.Draw.ingame.ToString();
+                if (!drawn.EndsWith(": nothing")) output.AppendLine(drawn);
                 return output.ToString();
             }
             finally { Debug.Output = previous; }
@@ -222,7 +225,7 @@ namespace Example
 
         private static float[] Floats(string text) => text.Split(',').Select(s => float.Parse(s, Inv)).ToArray();
 
-        /// <summary>A fresh instance, as the inspector's "new" / asset creation gives: ScriptableObject.CreateInstance, a stand-in asset, a [Serializable] class with its fields filled.</summary>
+        /// <summary>A fresh instance, as the inspector's "new" / asset creation gives: ScriptableObject.CreateInstance, a stand-in asset, a [Serializable] class with its fields filled (made without a constructor where it has no parameterless one, as Unity's serializer does).</summary>
         private static object MakeNew(Type type, int depth = 0)
         {
             if (type.IsAbstract || type.IsInterface) throw new ArgumentException($"{type.Name} is abstract: use new:Type");
@@ -230,6 +233,8 @@ namespace Example
             var ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes);
             object made;
             if (ctor != null || type.IsValueType) made = Activator.CreateInstance(type, true);
+            else if (type.Assembly != typeof(Object).Assembly && type.IsDefined(typeof(SerializableAttribute), false))
+                made = RuntimeHelpers.GetUninitializedObject(type);
             else
             {
                 var c = type.GetConstructors().OrderBy(k => k.GetParameters().Length).First();

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.Melberex.Framework.Effects;
 using Assets.TheDemo.Scripts.CellularAutomata;
 using Assets.TheDemo.Scripts.General;
-using Drawing;
 using Example;
 using UnityEngine;
 using UnityEngine.Playables;
@@ -297,13 +296,14 @@ namespace Tests
         }
 
         [Fact]
-        public void DrawVectorCircle_and_Sphere_draw_at_the_transform_in_world_space()
+        public void DrawVectorCircle_and_Sphere_print_what_they_draw_at_the_transform_in_world_space()
         {
-            Host.Run("+S", ".Transform", "position=5,0,0", "localScale=2,2,2", "DrawVectorSphere", "Radius=1", "Color=1,0,0",
-                "+C", ".Transform", "position=0,1,0", "rotation=90,0,0", "DrawVectorCircle", "@2");
-            var drawn = Draw.ingame.ToString();
+            string output = Host.Run("+S", ".Transform", "position=5,0,0", "localScale=2,2,2", "DrawVectorSphere", "Radius=1", "Color=1,0,0",
+                "+P", ".Transform", "position=0,10,0", "rotation=0,90,0", "localScale=3,3,3",
+                "+P/C", ".Transform", "localPosition=1,0,0", "localRotation=90,0,0", "DrawVectorCircle", "Radius=1.5", "@2");
+            string drawn = output.Substring(output.IndexOf("Draw.ingame:"));
             Assert.Contains("WireSphere center=(5.00, 0.00, 0.00) radius=2 color=RGBA(1.000, 0.000, 0.000, 1.000) width=3", drawn);
-            Assert.Contains("Circle center=(0.00, 1.00, 0.00) normal=(0.00, -1.00, 0.00) radius=2", drawn);
+            Assert.Contains("Circle center=(0.00, 10.00, -3.00) normal=(0.00, -1.00, 0.00) radius=1.5", drawn);
         }
 
         // ---- RaymarchSparseVoxelExtractor ----

@@ -41,18 +41,15 @@ namespace Tests
         [Fact]
         public void Node_data_provider_sends_the_asset_nodes_connections_to_the_effect()
         {
-            Host.Run("+Fx", "VisualEffect", "VFXNodeDataProvider", "_vfx=#Fx", "_graphAsset=new");
+            Host.Run(With(new[] { "+Fx", "VisualEffect", "VFXNodeDataProvider", "_vfx=#Fx" }, With(ChainAsset, "@1")));
             var provider = GameObject.Find("Fx").GetComponents<MonoBehaviour>().Single(m => m.GetType().Name == "VFXNodeDataProvider");
-            var nodes = Field<SCNodeGraphAsset>(provider, "_graphAsset").Nodes;
-            nodes.AddRange(new[] { new SCNode(Vector3.zero, -1, -1), new SCNode(Vector3.up, 0, 0), new SCNode(new Vector3(1, 2, 0), 1, 1) });
-            Frames(1);
 
             var buffer = (GraphicsBuffer)provider.GetType().GetMethod("GetNodeConnectionBuffer").Invoke(provider, null);
             Assert.Equal(2, buffer.count);
             Assert.Contains("NodeConnections=GraphicsBuffer Structured count=2 stride=64", Get<VisualEffect>("Fx").ToString());
             var data = new VFXNodeConnection[2];
             buffer.GetData(data);
-            Assert.Equal((Vector3.up, new Vector3(1, 2, 0)), (data[1].Start, data[1].End));
+            Assert.Equal((Vector3.up, new Vector3(0, 2, 0)), (data[1].Start, data[1].End));
             Assert.Equal(1u, data[1].IsLeafFinal);
         }
 

@@ -93,11 +93,7 @@ namespace Tests
         [Fact]
         public void SCMeshGeneratorComponent_loads_nodes_from_the_graph_asset_without_a_colonizer()
         {
-            Host.Run("+Grown", "SCMeshGeneratorComponent", "_loadGraphFromAsset=true", "_graphAsset=new", "_numVerticesPerNode=4");
-            var generator = Get<SCMeshGeneratorComponent>("Grown");
-            var asset = Field<SCNodeGraphAsset>(generator, "_graphAsset");
-            asset.Nodes = new List<SCNode> { new SCNode(Vector3.zero, -1, -1), new SCNode(Vector3.up, 0, 0), new SCNode(Vector3.up * 2, 1, 1) };
-            Call(generator, "GenerateMesh");
+            Host.Run(With(new[] { "+Grown", "SCMeshGeneratorComponent", "_loadGraphFromAsset=true" }, With(ChainAsset, "_numVerticesPerNode=4", ":GenerateMesh")));
             Assert.Equal(12, MeshOf("Grown").vertexCount);
             Assert.Equal(2 * 4 * 6, MeshOf("Grown").triangles.Length);
         }

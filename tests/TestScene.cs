@@ -12,6 +12,15 @@ namespace Tests
         /// <summary>A scene's items with more after them, for Host.Run.</summary>
         internal static string[] With(string[] scene, params string[] more) => scene.Concat(more).ToArray();
 
+        /// <summary>Host items: a new SCNodeGraphAsset in the current component's _graphAsset, holding the chain (0,0,0) -> (0,1,0) -> (0,2,0).</summary>
+        internal static readonly string[] ChainAsset =
+        {
+            "_graphAsset=new",
+            "_graphAsset.Nodes.0._position=0,0,0", "_graphAsset.Nodes.0._parentIndex=-1", "_graphAsset.Nodes.0._depth=0", "_graphAsset.Nodes.0._childIndices=1",
+            "_graphAsset.Nodes.1._position=0,1,0", "_graphAsset.Nodes.1._parentIndex=0", "_graphAsset.Nodes.1._depth=1", "_graphAsset.Nodes.1._childIndices=2",
+            "_graphAsset.Nodes.2._position=0,2,0", "_graphAsset.Nodes.2._parentIndex=1", "_graphAsset.Nodes.2._depth=2",
+        };
+
         internal static T Get<T>(string gameObject) => GameObject.Find(gameObject).GetComponent<T>();
 
         internal static T Field<T>(object target, string name) =>
