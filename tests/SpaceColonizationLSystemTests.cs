@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Assets.Code.ProceduralStructures;
 using Assets.TheDemo.Scripts.LSystems;
 using Assets.TheDemo.Scripts.SpaceColonization;
 using Example;
@@ -230,6 +231,15 @@ namespace Tests
             Vector3 left = -Vector3.right, down = -Vector3.up;
             var expected = new[] { Vector3.forward, Vector3.right, left, down, Vector3.up, Vector3.forward, Vector3.back, left, Vector3.right };
             for (int i = 0; i < ends.Length; i++) Near(expected[i], ends[i]);
+        }
+
+        [Fact]
+        public void LSystem_turn_around_sends_the_next_step_back_along_the_last_one()
+        {
+            Host.Run("+Tree", "ProceduralLSystemGraphProviderComponent", "_configuration.Axiom=F+F|F", "_configuration.Rules=",
+                     "_visualisationConfiguration.Angle=30", "_visualisationConfiguration.Length=1", "_centerGraph=false");
+            Assert.True(Get<ProceduralLSystemGraphProviderComponent>("Tree").TryGetBranchGraph(out var graph));
+            Near(graph.Nodes[1].Position, graph.Nodes[3].Position);
         }
 
         [Fact]

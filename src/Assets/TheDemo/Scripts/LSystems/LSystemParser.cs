@@ -174,12 +174,11 @@ namespace Assets.TheDemo.Scripts.LSystems
         }
 
         /// <summary>
-        /// Inverting the rotation reverses all turns made so far. It is not a fixed 180-degree
-        /// turn.
+        /// Turns the turtle around: a fixed 180-degree turn about the axis '+' and '-' turn about.
         /// </summary>
         private void RotateFull()
         {
-            _currentState.Rotation = Quaternion.Inverse(_currentState.Rotation);
+            _currentState.Rotation *= Quaternion.AngleAxis(180f, Vector3.up);
         }
 
         private void RotateZPositive()
