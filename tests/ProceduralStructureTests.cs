@@ -96,6 +96,19 @@ namespace Tests
         }
 
         [Fact]
+        public void A_StayInside_source_refuses_a_segment_leaving_it_whether_a_PreferInside_source_accepting_it_comes_before_or_after()
+        {
+            foreach (var order in new[] { "#A;#B", "#B;#A" })
+            {
+                var output = Host.Run("+A=Sphere", "localScale=2,2,2", "ProceduralSpaceColonizationMeshAttractorSourceComponent", ":ConfigureVolume=#A;1;StayInside",
+                                      "+B=Sphere", "position=0,2,0", "localScale=4,4,4", "ProceduralSpaceColonizationMeshAttractorSourceComponent", ":ConfigureVolume=#B;1;PreferInside",
+                                      "+Tree", "ProceduralSpaceColonizationGraphProviderComponent", "_attractorSources=" + order, ":RebuildGraph",
+                                      ":TryValidateSegment=0,0.5,0;0,1.5,0");
+                Assert.Contains("TryValidateSegment returned false", output);
+            }
+        }
+
+        [Fact]
         public void Mesh_surface_source_places_attractors_on_the_mesh_and_snaps_segment_ends_onto_it()
         {
             Host.Run("+Ball=Sphere", "localScale=2,2,2", "ProceduralSpaceColonizationMeshAttractorSourceComponent",

@@ -535,14 +535,14 @@ namespace Assets.Code.ProceduralStructures
         }
 
         /// <summary>
-        /// Constraint sources are checked in collection order. A PreferInside source that accepts
-        /// the segment returns true at once, so Require-style sources listed after it are never
-        /// consulted for that segment. Any other non-None mode must accept the segment or it is
-        /// refused immediately.
+        /// Constraint sources are checked in collection order. Every Require-style (any other
+        /// non-None) mode must accept the segment or it is refused immediately, whatever the
+        /// PreferInside sources say.
         /// </summary>
         private bool TryValidateSegment(Vector3 start, Vector3 end)
         {
             var hasPreferredConstraint = false;
+            var preferredAccepted = false;
 
             foreach (var constraintSource in _activeConstraintSources)
             {
@@ -556,7 +556,7 @@ namespace Assets.Code.ProceduralStructures
                 {
                     hasPreferredConstraint = true;
                     if (constraintSource.TryValidateSegment(start, end))
-                        return true;
+                        preferredAccepted = true;
                     continue;
                 }
 
@@ -567,7 +567,7 @@ namespace Assets.Code.ProceduralStructures
             // Reached only when no Require-style constraint rejected the segment: with no
             // PreferInside source present the segment passes, but if any PreferInside source
             // exists and none of them accepted it, the segment is refused.
-            return !hasPreferredConstraint;
+            return !hasPreferredConstraint || preferredAccepted;
         }
 
         /// <summary>
