@@ -66,6 +66,20 @@ namespace Tests
         }
 
         [Fact]
+        public void SCMeshMoldBuilder_puts_the_roots_in_the_bottom_slice_of_the_scaled_mould()
+        {
+            Host.Run("+Tree", "SpaceColonizationBehaviour", "_system=new:SCMeshMoldBuilder", "_system._meshSizeMultiplier=2", "_system._bottomHeightTreshold=0.1");
+            var behaviour = Get<SpaceColonizationBehaviour>("Tree");
+            var mould = new Mesh(); // spans y 0..2: the inspector's drag and drop of a mould asset
+            mould.SetVertices(new List<Vector3> { Vector3.zero, new Vector3(1, 2, 0), Vector3.forward });
+            mould.SetTriangles(new List<int> { 0, 1, 2 }, 0);
+            var system = Field<object>(behaviour, "_system");
+            system.GetType().GetField("_mesh", Any).SetValue(system, mould);
+            Call(behaviour, "Initialize");
+            Assert.All(behaviour.Nodes, n => Assert.Equal(0.4f, n.Position.y, 5));
+        }
+
+        [Fact]
         public void SCMeshGeneratorComponent_GenerateMesh_joins_each_node_ring_to_its_parent_ring()
         {
             Host.Run(Tree.Concat(new[] { ":Initialize", ":Simulate1000", "SCMeshGeneratorComponent", "_colonizer=#Tree", "_numVerticesPerNode=6", ":GenerateMesh" }).ToArray());

@@ -84,9 +84,9 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
             randomBarycentricCoords /=
                 randomBarycentricCoords.x + randomBarycentricCoords.y + randomBarycentricCoords.z;
 
-            // Example: bounds from y -1 to 3 with threshold 0.1 give y = -0.6. The bounds are
-            // unscaled while x and z are scaled.
-            var yValue = _mesh.bounds.min.y + _mesh.bounds.size.y * _bottomHeightTreshold;
+            // Example: bounds from y -1 to 3 with threshold 0.1 give y = -0.6 at multiplier 1. The
+            // bounds are scaled like x and z.
+            var yValue = (_mesh.bounds.min.y + _mesh.bounds.size.y * _bottomHeightTreshold) * _meshSizeMultiplier;
             
             // Keeps the sampled x and z but forces the height, projecting the point onto the
             // bottom slice.
