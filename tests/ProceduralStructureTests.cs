@@ -42,6 +42,7 @@ namespace Tests
             var output = Host.Run("+Example", "ProceduralStructureExampleBootstrap", "_spaceColonizationSimulationSteps=40",
                                   "_attractorPointCount=500", "_branchVfxAsset=new", "@1");
             Assert.Contains("LSystemGraph graph: nodes=", output);
+            Assert.Contains("_visualisationConfiguration=LSystemVisualisationConfiguration { Angle=25, Length=0.35 }", output);
             Assert.True(Vertices("SpaceColonizationGraph") > 0 && Vertices("LSystemGraph") > 0);
             Assert.True(Get<LineRenderer>("StrangeAttractorPath").positionCount > 0);
             Assert.Equal(4, Object.FindObjectsOfType<Transform>().Count(t => t.name == "DebugMarker"));

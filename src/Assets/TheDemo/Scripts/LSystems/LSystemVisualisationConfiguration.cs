@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 namespace Assets.TheDemo.Scripts.LSystems
@@ -5,6 +6,7 @@ namespace Assets.TheDemo.Scripts.LSystems
     /// <summary>
     /// Angle is in degrees for each turn, and Length is the distance of each step in LSystemParser.
     /// </summary>
+    [Serializable]
     public class LSystemVisualisationConfiguration
     {
         [Tooltip("Default angle used for angle operations")]
