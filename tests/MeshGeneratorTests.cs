@@ -94,6 +94,21 @@ namespace Tests
                 .Average(i => Mathf.Acos(Mathf.Clamp(Vector3.Dot(sums[i].normalized, n[i]), -1f, 1f)) * Mathf.Rad2Deg);
         }
 
+        /// <summary>
+        /// Angle, in degrees, between a vertex's normal and the area-weighted sum of the faces
+        /// around it.
+        /// </summary>
+        private static float NormalDeviation(Mesh mesh, int vertex)
+        {
+            var v = mesh.vertices;
+            var t = mesh.triangles;
+            Vector3 sum = Vector3.zero;
+            for (int i = 0; i < t.Length; i += 3)
+                if (t[i] == vertex || t[i + 1] == vertex || t[i + 2] == vertex)
+                    sum += Vector3.Cross(v[t[i + 1]] - v[t[i]], v[t[i + 2]] - v[t[i]]);
+            return Mathf.Acos(Mathf.Clamp(Vector3.Dot(sum.normalized, mesh.normals[vertex]), -1f, 1f)) * Mathf.Rad2Deg;
+        }
+
         private static void AssertFacesOutward(Mesh mesh, double minimumAgreement = 1.0, bool fromAxis = false)
         {
             var v = mesh.vertices;
@@ -132,6 +147,8 @@ namespace Tests
             var t = mesh.triangles;
             for (int i = 2048 * 3; i < t.Length; i += 3)
                 Assert.True(Vector3.Cross(v[t[i + 1]] - v[t[i]], v[t[i + 2]] - v[t[i]]).z < 0f);
+            // The end cap's centre (the last vertex) has the cap's normal.
+            Assert.InRange(NormalDeviation(mesh, 1090), 0f, 3f);
         }
 
         [Theory]
@@ -161,18 +178,31 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(4, "Mobius Strip", false)]
-        [InlineData(5, "Klein Bottle", true)]
-        [InlineData(7, "Helicoid", true)]
-        [InlineData(8, "Roman Surface", true)]
-        public void One_sided_and_open_generators_build_consistent_surfaces(int generator, string name, bool ownNormals)
+        [InlineData(4, "Mobius Strip")]
+        [InlineData(5, "Klein Bottle")]
+        [InlineData(7, "Helicoid")]
+        [InlineData(8, "Roman Surface")]
+        public void One_sided_and_open_generators_build_consistent_surfaces(int generator, string name)
         {
             var mesh = Build(generator);
             AssertWellFormed(mesh, name);
-            // The Mobius strip's normals are a placeholder up vector (MobiusStripGenerator.cs).
-            if (ownNormals)
-                Assert.True(WindingAgreement(mesh) > .99);
+            Assert.True(WindingAgreement(mesh) > .99);
             Assert.True(Extents(mesh).magnitude > .5f);
+        }
+
+        [Theory]
+        // Mobius strip: a quarter lap round, on the centre line, where the strip leans 45 degrees.
+        [InlineData(4, 6 * 193 + 48)]
+        // Spiked ball: ring 5, on the flank of the spike at the top pole.
+        [InlineData(11, 1 + 4 * 193 + 10)]
+        // The plate bent toward +z: at y = 0.75 (column 7 of 9, middle row) it has turned 45 degrees.
+        [InlineData(7, 2 * 9 + 7, "HelicoidSettings.Turns=0", "HelicoidSettings.LengthSegments=8", "HelicoidSettings.WidthSegments=4",
+            "@1", ":AddModifier=0", "Modifiers.0.Settings.BendDirection=Z")]
+        // The torus tapered up y: ring 8, tube 4, on the tube's upper slope.
+        [InlineData(0, 8 * 33 + 4, "@1", ":AddModifier=1")]
+        public void The_normal_at_a_vertex_is_perpendicular_to_the_surface_there(int generator, int vertex, params string[] items)
+        {
+            Assert.InRange(NormalDeviation(Build(generator, items), vertex), 0f, 3f);
         }
 
         [Fact]

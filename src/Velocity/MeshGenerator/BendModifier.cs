@@ -51,7 +51,8 @@ namespace Velocity.MeshGenerator
                 Vector3 bent = direction * ((radius + directionPos) * Mathf.Cos(theta) - radius)
                                + axis * ((radius + directionPos) * Mathf.Sin(theta))
                                + side * sidePos;
-                // Normals are not rotated here and keep their pre-bend direction.
+                // Normals turn with their vertex, by theta from direction toward axis.
+                if (i < data.Normals.Count) data.Normals[i] = Quaternion.AngleAxis(-theta * Mathf.Rad2Deg, side) * data.Normals[i];
                 data.Vertices[i] = settings.Origin + bent;
             }
         }

@@ -109,7 +109,7 @@ namespace Velocity.MeshGenerator
         /// pole) share their sums, unless sharing would turn a vertex's own normal around, as on
         /// the seam of a one-sided surface.
         /// </summary>
-        private static void ComputeNormals(MeshData data)
+        internal static void ComputeNormals(MeshData data)
         {
             var sums = new Vector3[data.Vertices.Count];
             for (int i = 0; i < data.Triangles.Count; i += 3)

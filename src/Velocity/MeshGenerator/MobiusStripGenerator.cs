@@ -61,9 +61,6 @@ namespace Velocity.MeshGenerator
                     float uvV = trimColumn && bridgeSeamBackside ? 1f - v : v;
 
                     data.Vertices.Add(MobiusPoint(strip, u, uvV, options.Scale));
-                    // Normals here are only a placeholder up vector, not the strip's surface
-                    // normal.
-                    data.Normals.Add(Vector3.up);
                     // UV u still runs to 1 on the seam column so the texture does not wrap back
                     // across the last quad.
                     data.Uvs.Add(new Vector2((float)column / strip.LengthSegments, v));
@@ -82,6 +79,7 @@ namespace Velocity.MeshGenerator
                 }
             }
 
+            MeshBuildUtility.ComputeNormals(data);
             return data;
         }
 

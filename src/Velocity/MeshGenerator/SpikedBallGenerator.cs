@@ -98,6 +98,7 @@ namespace Velocity.MeshGenerator
             for (int lon = 0; lon < ball.LongitudeSegments; lon++)
                 data.AddTriangle(bottomStart, firstBottomRing + lon, firstBottomRing + lon + 1);
 
+            MeshBuildUtility.ComputeNormals(data);
             return data;
         }
 
@@ -134,8 +135,6 @@ namespace Velocity.MeshGenerator
             Vector3 displaced = direction * ball.Radius * (1f + spikeField * blunt + noise);
 
             data.Vertices.Add(MeshGeneratorMath.ScalePoint(displaced, options.Scale));
-            // The normal is the undisplaced sphere direction, not the spike's surface normal.
-            data.Normals.Add(MeshGeneratorMath.ScaleNormal(direction, options.Scale));
             data.Uvs.Add(GetUv(ball, spikeDirections[nearestSpike], direction, u, v));
         }
 

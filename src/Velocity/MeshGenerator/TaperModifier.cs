@@ -42,9 +42,11 @@ namespace Velocity.MeshGenerator
                 float scale = Mathf.Lerp(settings.StartScale, settings.EndScale, t);
                 Vector3 axial = axis * axisPos;
                 Vector3 radial = local - axial;
-                // Normals are not updated to match the new shape.
                 data.Vertices[i] = settings.Origin + axial + radial * scale;
             }
+
+            // The tapered surface's normals, from its faces.
+            MeshBuildUtility.ComputeNormals(data);
         }
     }
 }

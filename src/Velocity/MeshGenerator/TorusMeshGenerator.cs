@@ -140,8 +140,9 @@ namespace Velocity.MeshGenerator
 
             int centerIndex = data.Vertices.Count;
             data.Vertices.Add(center);
-            // The cap normal is always up, whatever the cap's real orientation.
-            data.Normals.Add(Vector3.up);
+            // The cap's face normal, turned as the fan's winding turns it: away from the tube.
+            Vector3 face = Vector3.Cross(data.Vertices[ringStartIndex] - center, data.Vertices[ringStartIndex + 1] - center);
+            data.Normals.Add((endCap ? face : -face).normalized);
             data.Uvs.Add(new Vector2(.5f, .5f));
 
             for (int tube = 0; tube < tubeVertexCount - 1; tube++)
