@@ -70,10 +70,6 @@ namespace Tests
         }
 
         /// <summary>
-        /// Outward from the bounds' centre, or for a surface turned about y (whose flaring ends
-        /// lean toward its middle) from the axis at the vertex's height.
-        /// </summary>
-        /// <summary>
         /// Mean angle, in degrees, between a vertex normal and the area-weighted sum of its
         /// triangles' face normals.
         /// </summary>
@@ -109,6 +105,10 @@ namespace Tests
             return Mathf.Acos(Mathf.Clamp(Vector3.Dot(sum.normalized, mesh.normals[vertex]), -1f, 1f)) * Mathf.Rad2Deg;
         }
 
+        /// <summary>
+        /// Outward from the bounds' centre, or for a surface turned about y (whose flaring ends
+        /// lean toward its middle) from the axis at the vertex's height.
+        /// </summary>
         private static void AssertFacesOutward(Mesh mesh, double minimumAgreement = 1.0, bool fromAxis = false)
         {
             var v = mesh.vertices;
