@@ -31,8 +31,8 @@ public class AttractorGenerator : MonoBehaviour
     public float updateInterval = 1.0f; // Seconds between updates in play mode
     
     /// <summary>
-    /// Sized to steps once in Start; raising steps later does not resize it, while the shader is
-    /// still told the new count.
+    /// Sized to steps in Start; GenerateAttractor recreates it when steps has changed since, so it
+    /// holds the count the shader and the effect are told.
     /// </summary>
     private GraphicsBuffer attractorBuffer;
     private bool isDataReady = false;
@@ -99,6 +99,11 @@ public class AttractorGenerator : MonoBehaviour
         attractorCompute.SetInt("_Steps", steps);
         
         // Set buffer
+        if (attractorBuffer.count != steps)
+        {
+            attractorBuffer.Release();
+            attractorBuffer = new GraphicsBuffer(GraphicsBuffer.Target.Structured, steps, sizeof(float) * 3);
+        }
         attractorCompute.SetBuffer(0, "_AttractorBuffer", attractorBuffer);
         
         // Execute compute shader

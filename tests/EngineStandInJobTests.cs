@@ -89,9 +89,9 @@ namespace Tests
         public void AttractorGenerator_dispatches_and_restarts_the_effect_on_each_generation()
         {
             var output = Host.Run("+Attr", "VisualEffect", "AttractorGenerator", "attractorCompute=new", "visualEffect=#Attr", "steps=200", "updateInterval=0.5", "@40", "steps=50");
-            // Start, the 0.5 s timer, then OnValidate (steps raised to 100) each generate; the buffer keeps its first size.
+            // Start, the 0.5 s timer, then OnValidate (steps raised to 100) each generate; the buffer is remade at the new count.
             Assert.Contains("dispatches=3", output);
-            Assert.Contains("asset=null playing plays=4 stops=4 reinits=0 {AttractorBuffer=GraphicsBuffer Structured count=200 stride=12 nonZero=0, AttractorSteps=100}", output);
+            Assert.Contains("asset=null playing plays=4 stops=4 reinits=0 {AttractorBuffer=GraphicsBuffer Structured count=100 stride=12 nonZero=0, AttractorSteps=100}", output);
             Assert.Contains("Error: Missing references!", Host.Run("+Attr", "AttractorGenerator", "@2"));
         }
 
