@@ -30,6 +30,14 @@ namespace Tests
         }
 
         [Fact]
+        public void VolumeRenderer_binds_the_new_texture_after_the_simulation_is_enabled_again()
+        {
+            var output = Host.Run("+CA", "CellularAutomataSimulation", "_width=16", "_height=16", "_depth=16", "_computeShader=new",
+                "+Vol=Cube", "VolumeRenderer", "_dataProvider=#CA", "@1", "_dataProvider.enabled=false", "@1", "_dataProvider.enabled=true", "@1");
+            Assert.Contains("{_VolumeTex=RenderTexture '' Tex3D 16x16x16 ARGBHalf randomWrite msaa=8 created}", output);
+        }
+
+        [Fact]
         public void CellularAutomaton_seeds_only_the_central_cube_outside_full_noise()
         {
             Host.Run("+CA", "CellularAutomataSimulation", "_width=16", "_height=16", "_depth=16", "_computeShader=new", "_numStates=1", "@1");

@@ -9,8 +9,8 @@ namespace Assets.TheDemo.Scripts.VolumeRendering
         private Renderer _renderer;
         private void Update()
         {
-            // The texture is bound only once, when the renderer is first found. Later changes to
-            // the volume texture are not rebound.
+            // The renderer is looked up once; the texture is bound every frame, since the provider
+            // can replace it (the simulation makes a new one each time it is enabled).
             if(_renderer == null)
             {
                 _renderer=GetComponent<Renderer>();
@@ -18,11 +18,11 @@ namespace Assets.TheDemo.Scripts.VolumeRendering
                 {
                     return;
                 }
-
-                // This sets the texture on sharedMaterial, so it affects every renderer that uses
-                // that material.
-                _renderer.sharedMaterial.SetTexture("_VolumeTex", _dataProvider.GetVolumeInfo().VolumeTexture);
             }
+
+            // This sets the texture on sharedMaterial, so it affects every renderer that uses
+            // that material.
+            _renderer.sharedMaterial.SetTexture("_VolumeTex", _dataProvider.GetVolumeInfo().VolumeTexture);
         }
     }
 }
