@@ -140,7 +140,7 @@ public class RaymarchSparseVoxelExtractor : MonoBehaviour
         var boundsMin = _boundsCenter - (_boundsSize * 0.5f);
         var boundsMax = _boundsCenter + (_boundsSize * 0.5f);
 
-        ConfigureCommonRaymarchParams(shader);
+        ConfigureCommonRaymarchParams(shader, kernel);
         shader.SetVector("_VoxelBoundsMin", boundsMin);
         shader.SetVector("_VoxelBoundsMax", boundsMax);
         shader.SetInts("_VoxelGridSize", safeGridSize.x, safeGridSize.y, safeGridSize.z);
@@ -338,7 +338,7 @@ public class RaymarchSparseVoxelExtractor : MonoBehaviour
         return true;
     }
 
-    private void ConfigureCommonRaymarchParams(ComputeShader shader)
+    private void ConfigureCommonRaymarchParams(ComputeShader shader, int kernel)
     {
         if (_raymarchRenderer == null)
         {
@@ -351,6 +351,7 @@ public class RaymarchSparseVoxelExtractor : MonoBehaviour
         shader.SetFloat("_SurfaceThresholdMax", _raymarchRenderer.surfaceThresholdMax);
         shader.SetFloat("_Scale", _raymarchRenderer.Scale);
         shader.SetVector("_Seed", _raymarchRenderer.Seed);
+        shader.SetVector("_PosOffset", _raymarchRenderer.PosOffset);
         shader.SetFloat("_RayStartJitterStrength", _raymarchRenderer.rayStartJitterStrength);
         shader.SetFloat("_RayStartJitterDistance", _raymarchRenderer.rayStartJitterDistance);
         shader.SetFloat("_RayStartJitterTile", _raymarchRenderer.rayStartJitterTile);
@@ -361,6 +362,7 @@ public class RaymarchSparseVoxelExtractor : MonoBehaviour
         var blueNoiseTexture = _raymarchRenderer.GetResolvedBlueNoiseTexture();
         if (blueNoiseTexture != null)
         {
+            shader.SetTexture(kernel, "_BlueNoiseTexture", blueNoiseTexture);
             shader.SetInts("_BlueNoiseTextureSize", blueNoiseTexture.width, blueNoiseTexture.height);
         }
         else

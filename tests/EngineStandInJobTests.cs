@@ -331,6 +331,15 @@ namespace Tests
         }
 
         [Fact]
+        public void SparseVoxelExtractor_sends_the_renderer_offset_and_binds_its_blue_noise_texture()
+        {
+            var output = Host.Run("+RM", "RaymarchingRenderer", "PosOffset=0,2,0", "blueNoiseTexture=new", "blueNoiseTexture.name=Noise",
+                "+X", "RaymarchSparseVoxelExtractor", "_raymarchRenderer=#RM", "_raymarchComputeShader=new", ":ExtractSparseVoxels");
+            Assert.Contains("_PosOffset=(0.00, 2.00, 0.00, 0.00)", output);
+            Assert.Contains("VoxelizeSparse._BlueNoiseTexture='Noise'", output);
+        }
+
+        [Fact]
         public void SparseVoxelExtractor_chunk_rules_floor_negative_coords_and_greedy_boxes_stay_in_one_chunk()
         {
             Assert.Equal(new Vector3Int(-1, 0, 1), RaymarchSparseVoxelExtractor.ComputeChunkKey(new Vector3Int(-1, 0, 9), new Vector3Int(8, 8, 8)));
