@@ -525,9 +525,9 @@ public class RaymarchSparseVoxelExtractor : MonoBehaviour
         {
             var voxel = _lastExtractedVoxels[i];
             var colliderObject = new GameObject($"VoxelCollider_{voxel.GridCoord.x}_{voxel.GridCoord.y}_{voxel.GridCoord.z}");
-            colliderObject.transform.SetParent(parent, false);
-            // Position is set after parenting, in world space, so the parent's transform doesn't
-            // move the collider; the box size is still scaled by the parent.
+            colliderObject.transform.SetParent(parent, true);
+            // The parent is set with worldPositionStays true, so the parent's transform neither
+            // turns nor scales the box; the position is then set in world space.
             colliderObject.transform.position = voxel.WorldPosition;
 
             var boxCollider = colliderObject.AddComponent<BoxCollider>();
@@ -587,7 +587,7 @@ public class RaymarchSparseVoxelExtractor : MonoBehaviour
             var center = (bounds.MaxWorld + bounds.MinWorld) * 0.5f;
 
             var colliderObject = new GameObject($"ChunkCollider_{bounds.Key.x}_{bounds.Key.y}_{bounds.Key.z}");
-            colliderObject.transform.SetParent(parent, false);
+            colliderObject.transform.SetParent(parent, true);
             colliderObject.transform.position = center;
 
             var boxCollider = colliderObject.AddComponent<BoxCollider>();
@@ -703,7 +703,7 @@ public class RaymarchSparseVoxelExtractor : MonoBehaviour
                     var center = (adjustedMax + adjustedMin) * 0.5f;
 
                     var colliderObject = new GameObject($"GreedyCollider_{chunkKey.x}_{chunkKey.y}_{chunkKey.z}_{i}");
-                    colliderObject.transform.SetParent(parent, false);
+                    colliderObject.transform.SetParent(parent, true);
                     colliderObject.transform.position = center;
 
                     var boxCollider = colliderObject.AddComponent<BoxCollider>();
@@ -740,7 +740,7 @@ public class RaymarchSparseVoxelExtractor : MonoBehaviour
         var center = (chunkMax + chunkMin) * 0.5f;
 
         var colliderObject = new GameObject($"ChunkFallback_{chunkKey.x}_{chunkKey.y}_{chunkKey.z}");
-        colliderObject.transform.SetParent(parent, false);
+        colliderObject.transform.SetParent(parent, true);
         colliderObject.transform.position = center;
 
         var boxCollider = colliderObject.AddComponent<BoxCollider>();

@@ -340,6 +340,16 @@ namespace Tests
         }
 
         [Fact]
+        public void SparseVoxelExtractor_voxel_collider_keeps_its_cell_size_under_a_scaled_extractor()
+        {
+            Host.Run("+X", "RaymarchSparseVoxelExtractor", "_colliderBuildMode=BoxesOnly", "_lastExtractedVoxels=new",
+                "_lastExtractedVoxels.0.WorldPosition=3,0,0", ".Transform", "localScale=2,2,2", ".RaymarchSparseVoxelExtractor", ":BuildCollidersFromLastExtraction");
+            var bounds = Get<BoxCollider>("VoxelCollider_0_0_0").bounds;
+            Near(new Vector3(3, 0, 0), bounds.center);
+            Near(new Vector3(0.75f, 0.75f, 0.75f), bounds.size); // 24 / 32
+        }
+
+        [Fact]
         public void SparseVoxelExtractor_chunk_rules_floor_negative_coords_and_greedy_boxes_stay_in_one_chunk()
         {
             Assert.Equal(new Vector3Int(-1, 0, 1), RaymarchSparseVoxelExtractor.ComputeChunkKey(new Vector3Int(-1, 0, 9), new Vector3Int(8, 8, 8)));
