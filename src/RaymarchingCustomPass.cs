@@ -21,6 +21,7 @@ public class RaymarchingCustomPass : CustomPass
     /// each frame.
     /// </summary>
     private MaterialPropertyBlock materialPropertyBlock;
+    private Material createdMaterial;
     
     protected override void Setup(ScriptableRenderContext renderContext, CommandBuffer cmd)
     {
@@ -33,7 +34,7 @@ public class RaymarchingCustomPass : CustomPass
             Shader shader = Shader.Find("Hidden/Raymarching/CustomPass");
             if (shader != null)
             {
-                customPassMaterial = new Material(shader);
+                customPassMaterial = createdMaterial = new Material(shader);
             }
         }
     }
@@ -75,9 +76,9 @@ public class RaymarchingCustomPass : CustomPass
     
     protected override void Cleanup()
     {
-        if (customPassMaterial != null)
+        if (createdMaterial != null)
         {
-            Object.Destroy(customPassMaterial);
+            Object.Destroy(createdMaterial);
         }
     }
 }

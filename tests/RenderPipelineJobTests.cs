@@ -173,6 +173,20 @@ namespace Tests
         }
 
         [Fact]
+        public void RaymarchingCustomPass_cleanup_destroys_the_material_it_made_but_not_an_assigned_one()
+        {
+            Host.Run("+Passes", "CustomPassVolume", "customPasses.0=new:RaymarchingCustomPass",
+                     "customPasses.1=new:RaymarchingCustomPass", "customPasses.1.customPassMaterial=new", "@1");
+            var passes = Get<CustomPassVolume>("Passes").customPasses;
+            var made = ((RaymarchingCustomPass)passes[0]).customPassMaterial;
+            var assigned = ((RaymarchingCustomPass)passes[1]).customPassMaterial;
+            Object.Destroy(GameObject.Find("Passes"));
+            Frames(2);
+            Assert.True(made == null);
+            Assert.False(assigned == null);
+        }
+
+        [Fact]
         public void RaymarchingCustomPass_draws_nothing_without_the_renderer_textures_and_no_light_direction_without_a_light()
         {
             var output = Host.Run("+Ray", "RaymarchingRenderer", "raymarchShader=new", "depthNormalTexture=new",
