@@ -180,6 +180,20 @@ namespace Tests
         }
 
         [Fact]
+        public void DefaultParameterHandler_reads_and_writes_enums_as_numbers_and_lists_colours_by_their_parts()
+        {
+            Host.Run("+D", "PlayableDirector", "timeUpdateMode=Manual", "+I", "UnityEngine.UI.Image", "@1");
+            var director = Get<PlayableDirector>("D");
+            var handler = new DefaultParameterHandler();
+            Assert.Equal(3f, handler.GetValue(director, "timeUpdateMode"));
+            handler.SetValue(director, "timeUpdateMode", 1f);
+            Assert.Equal(DirectorUpdateMode.GameTime, director.timeUpdateMode);
+            var listed = handler.GetSupportedProperties(Get<UnityEngine.UI.Image>("I"));
+            Assert.Contains("color.a", listed);
+            Assert.DoesNotContain("color", listed);
+        }
+
+        [Fact]
         public void ParticlePathTraverser_runs_along_the_points_and_follows_the_timeline_time()
         {
             Host.Run("+P", "ParticlePathTraverser", "_loop=false", "@1");

@@ -135,8 +135,8 @@ namespace Velocity.Code.EditorTools
         }
 
         /// <summary>
-        /// Lists direct animatable members and also their "member.x"-style sub-members for vector
-        /// types. Write-only properties are skipped.
+        /// Lists direct animatable members, and vector-type members as their "member.x"-style
+        /// sub-members only. Write-only properties are skipped.
         /// </summary>
         public string[] GetSupportedProperties(Component component)
         {
@@ -180,7 +180,7 @@ namespace Velocity.Code.EditorTools
 
         private void AddPropertiesForType(System.Collections.Generic.List<string> properties, string propertyName, System.Type propertyType)
         {
-            if (IsAnimatableType(propertyType))
+            if (IsAnimatableType(propertyType) && !IsVectorType(propertyType))
             {
                 properties.Add(propertyName);
             }
@@ -188,9 +188,8 @@ namespace Velocity.Code.EditorTools
             // Add sub-properties for vector types
             if (IsVectorType(propertyType))
             {
-                // Vector members are listed only through their components. The plain member name
-                // is added above only when no sub-property is asked for, and that is always the
-                // case here.
+                // Vector members are listed only through their components; the plain member name
+                // is left out above.
                 var subProps = GetSubProperties(propertyType);
                 foreach (string subProp in subProps)
                 {
@@ -311,8 +310,8 @@ namespace Velocity.Code.EditorTools
             if (value is int i) return i;
             if (value is double d) return (float)d;
             if (value is bool b) return b ? 1f : 0f;
-            // An enum falls through to 0 here because only exact float, int, double and bool
-            // values are converted.
+            // An enum reads as its number.
+            if (value is System.Enum e) return System.Convert.ToSingle(e);
             return 0f;
         }
 
@@ -322,8 +321,10 @@ namespace Velocity.Code.EditorTools
             if (targetType == typeof(int)) return Mathf.RoundToInt(value);
             if (targetType == typeof(double)) return (double)value;
             if (targetType == typeof(bool)) return value > 0.5f;
-            // Unmatched targets, enums included, receive a boxed float, and field.SetValue is
-            // expected to reject that. The outer catch swallows the rejection.
+            // An enum gets the member of the rounded number.
+            if (targetType.IsEnum) return System.Enum.ToObject(targetType, Mathf.RoundToInt(value));
+            // Other unmatched targets receive a boxed float, and field.SetValue is expected to
+            // reject that. The outer catch swallows the rejection.
             return value;
         }
     }
