@@ -69,11 +69,8 @@ namespace Tests
             return (double)agreeing / counted;
         }
 
-        /// <summary>
-        /// Mean angle, in degrees, between a vertex normal and the area-weighted sum of its
-        /// triangles' face normals.
-        /// </summary>
-        private static float MeanNormalDeviation(Mesh mesh)
+        /// <summary>Per vertex, the area-weighted sum of its triangles' face normals.</summary>
+        private static Vector3[] FaceNormalSums(Mesh mesh)
         {
             var v = mesh.vertices;
             var t = mesh.triangles;
@@ -85,25 +82,29 @@ namespace Tests
                     sums[t[i + k]] += face;
             }
 
+            return sums;
+        }
+
+        /// <summary>Angle, in degrees, between a vertex normal and its face normal sum.</summary>
+        private static float Deviation(Vector3 faceSum, Vector3 normal)
+            => Mathf.Acos(Mathf.Clamp(Vector3.Dot(faceSum.normalized, normal), -1f, 1f)) * Mathf.Rad2Deg;
+
+        /// <summary>
+        /// Mean angle, in degrees, between a vertex normal and the area-weighted sum of its
+        /// triangles' face normals.
+        /// </summary>
+        private static float MeanNormalDeviation(Mesh mesh)
+        {
+            var sums = FaceNormalSums(mesh);
             var n = mesh.normals;
-            return Enumerable.Range(0, v.Length).Where(i => sums[i].sqrMagnitude > 1e-12f)
-                .Average(i => Mathf.Acos(Mathf.Clamp(Vector3.Dot(sums[i].normalized, n[i]), -1f, 1f)) * Mathf.Rad2Deg);
+            return Enumerable.Range(0, sums.Length).Where(i => sums[i].sqrMagnitude > 1e-12f).Average(i => Deviation(sums[i], n[i]));
         }
 
         /// <summary>
         /// Angle, in degrees, between a vertex's normal and the area-weighted sum of the faces
         /// around it.
         /// </summary>
-        private static float NormalDeviation(Mesh mesh, int vertex)
-        {
-            var v = mesh.vertices;
-            var t = mesh.triangles;
-            Vector3 sum = Vector3.zero;
-            for (int i = 0; i < t.Length; i += 3)
-                if (t[i] == vertex || t[i + 1] == vertex || t[i + 2] == vertex)
-                    sum += Vector3.Cross(v[t[i + 1]] - v[t[i]], v[t[i + 2]] - v[t[i]]);
-            return Mathf.Acos(Mathf.Clamp(Vector3.Dot(sum.normalized, mesh.normals[vertex]), -1f, 1f)) * Mathf.Rad2Deg;
-        }
+        private static float NormalDeviation(Mesh mesh, int vertex) => Deviation(FaceNormalSums(mesh)[vertex], mesh.normals[vertex]);
 
         /// <summary>
         /// Outward from the bounds' centre, or for a surface turned about y (whose flaring ends
