@@ -194,6 +194,8 @@ namespace Tests
         [Theory]
         // Mobius strip: a quarter lap round, on the centre line, where the strip leans 45 degrees.
         [InlineData(4, 6 * 193 + 48)]
+        // Mobius strip: on the seam, where the strip's two ends meet face to back.
+        [InlineData(4, 6 * 193)]
         // Spiked ball: ring 5, on the flank of the spike at the top pole.
         [InlineData(11, 1 + 4 * 193 + 10)]
         // The plate bent toward +z: at y = 0.75 (column 7 of 9, middle row) it has turned 45 degrees.
@@ -204,6 +206,14 @@ namespace Tests
         public void The_normal_at_a_vertex_is_perpendicular_to_the_surface_there(int generator, int vertex, params string[] items)
         {
             Assert.InRange(NormalDeviation(Build(generator, items), vertex), 0f, 3f);
+        }
+
+        [Fact]
+        public void A_pole_vertex_whose_own_faces_have_no_area_takes_the_poles_normal()
+        {
+            // The superformula surface's bottom pole row: vertices 0 to 160 at one point.
+            var normals = Build(2).normals;
+            Near(normals[0], normals[160]);
         }
 
         [Fact]

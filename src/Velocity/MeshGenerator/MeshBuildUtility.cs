@@ -106,8 +106,8 @@ namespace Velocity.MeshGenerator
 
         /// <summary>
         /// Area-weighted face normals summed per vertex. Vertices at one position (a closed seam, a
-        /// pole) share their sums, unless sharing would turn a vertex's own normal around, as on
-        /// the seam of a one-sided surface.
+        /// pole) share their sums, unless the shared sum is shorter than a vertex's own, as where the
+        /// two sides of a one-sided surface's seam cancel.
         /// </summary>
         internal static void ComputeNormals(MeshData data)
         {
@@ -133,7 +133,7 @@ namespace Velocity.MeshGenerator
             for (int i = 0; i < sums.Length; i++)
             {
                 Vector3 sum = shared[PositionKey(data.Vertices[i])];
-                data.Normals.Add((Vector3.Dot(sum, sums[i]) > 0f ? sum : sums[i]).normalized);
+                data.Normals.Add((sum.sqrMagnitude < sums[i].sqrMagnitude ? sums[i] : sum).normalized);
             }
         }
 
