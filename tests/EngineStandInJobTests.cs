@@ -23,7 +23,7 @@ namespace Tests
             // Reset on enable and Randomize each dispatch BufferTest; two steps (at 0.1 s and 0.2 s) copy, render and simulate.
             Assert.Contains("dispatches=8 [CopyBuffer(2,2,2) Render1(2,2,2) SimulateMoore(2,2,2) CopyBuffer(2,2,2) Render1(2,2,2) SimulateMoore(2,2,2)]", output);
             Assert.Matches(@"SimulateMoore\.TargetBuffer=ComputeBuffer Default count=4096 stride=4 nonZero=([1-9]\d*)", output);
-            Assert.Contains("_VolumeTex=RenderTexture '' Tex3D 16x16x16 ARGBHalf randomWrite msaa=8 created", output);
+            Assert.Contains("_VolumeTex=RenderTexture '' Tex3D 16x16x16 ARGBHalf randomWrite created", output);
             var info = Get<CellularAutomataSimulation>("CA").GetVolumeInfo();
             Assert.Same(Field<object>(Get<CellularAutomataSimulation>("CA"), "_resultTexture"), info.VolumeTexture);
             Assert.Equal((16, 16, 16), (info.Width, info.Height, info.Depth));
@@ -34,7 +34,7 @@ namespace Tests
         {
             var output = Host.Run("+CA", "CellularAutomataSimulation", "_width=16", "_height=16", "_depth=16", "_computeShader=new",
                 "+Vol=Cube", "VolumeRenderer", "_dataProvider=#CA", "@1", "_dataProvider.enabled=false", "@1", "_dataProvider.enabled=true", "@1");
-            Assert.Contains("{_VolumeTex=RenderTexture '' Tex3D 16x16x16 ARGBHalf randomWrite msaa=8 created}", output);
+            Assert.Contains("{_VolumeTex=RenderTexture '' Tex3D 16x16x16 ARGBHalf randomWrite created}", output);
         }
 
         [Fact]

@@ -37,6 +37,9 @@ namespace Tests
             new object[] { 2, new[] { "+Mold=Sphere", "+Mold/Arm=Cube", "localPosition=0,1,0", "+S1", "position=0,-0.5,0", "+S2", "position=0,1.5,0",
                 "+Tree", "SpaceColonizationBehaviour", "_system=new:SCHierarchyMeshMoldBuilder", "_system._hierarchyRoot=#Mold", "_system._startNodes=#S1;#S2", "_system._numAttractors=20",
                 "_system._attractorInfluenceDistance=1", "_system._attractorKillDistance=0.2" } },
+            // no start nodes: _numInitialNodes roots on the mould's surface
+            new object[] { 4, new[] { "+Mold=Sphere", "+Tree", "SpaceColonizationBehaviour", "_system=new:SCHierarchyMeshMoldBuilder", "_system._hierarchyRoot=#Mold",
+                "_system._numAttractors=40", "_system._attractorInfluenceDistance=1", "_system._attractorKillDistance=0.2" } },
         };
 
         [Theory]
@@ -80,6 +83,16 @@ namespace Tests
         }
 
         [Fact]
+        public void Ground_vines_start_on_the_bottom_of_the_box_or_on_the_sphere()
+        {
+            Host.Run("+Tree", "SpaceColonizationBehaviour", "_system=new:SCGroundVinesBuilder", "_system._numberOfRootNodes=3", ":Initialize");
+            Assert.All(Get<SpaceColonizationBehaviour>("Tree").Nodes, n => Assert.Equal(-7.5f, n.Position.y));
+
+            Host.Run("+Tree", "SpaceColonizationBehaviour", "_system=new:SCGroundVinesBuilderSpherical", "_system._numberOfRootNodes=3", "_system._radius=6", ":Initialize");
+            Assert.All(Get<SpaceColonizationBehaviour>("Tree").Nodes, n => Assert.Equal(6f, n.Position.magnitude, 4));
+        }
+
+        [Fact]
         public void SCMeshGeneratorComponent_GenerateMesh_joins_each_node_ring_to_its_parent_ring()
         {
             Host.Run(Tree.Concat(new[] { ":Initialize", ":Simulate1000", "SCMeshGeneratorComponent", "_colonizer=#Tree", "_numVerticesPerNode=6", ":GenerateMesh" }).ToArray());
@@ -111,6 +124,19 @@ namespace Tests
             Host.Run(With(new[] { "+Grown", "SCMeshGeneratorComponent", "_loadGraphFromAsset=true" }, With(ChainAsset, "_numVerticesPerNode=4", ":GenerateMesh")));
             Assert.Equal(12, MeshOf("Grown").vertexCount);
             Assert.Equal(2 * 4 * 6, MeshOf("Grown").triangles.Length);
+        }
+
+        [Fact]
+        public void SCMeshGenerator_meshes_as_many_connected_nodes_as_its_vertex_buffer_holds()
+        {
+            // 120000 nodes of 8 ring points fill under half the vertex buffer and need 5.76 million indices.
+            var nodes = new List<SCNode> { new SCNode(Vector3.zero, -1, -1) };
+            for (int i = 1; i < 120000; i++)
+                nodes.Add(new SCNode(new Vector3(i, 1, 0), 0, 0));
+            var mesh = new Mesh();
+            new SCMeshGenerator().Generate(mesh, nodes, numVerticesPerNode: 8);
+            Assert.Equal(120000 * 8, mesh.vertexCount);
+            Assert.Equal(119999 * 8 * 6, mesh.triangles.Length);
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace Tests
         private const int Count = 2000;
 
         // One GameObject holds the Lorenz provider, the VFX and the StrangeAttractorProvider; the provider reference is set
-        // last, since every inspector edit before it runs Calculate (and fails without a provider).
+        // last, since every inspector edit runs Calculate, which does nothing until there is a provider.
         private static string Run(string[] settings, params string[] after)
             => Host.Run(new[] { "+Attr", "LorenzPointCloudProvider", "VisualEffect", "StrangeAttractorProvider", "_vfx=#Attr",
                                 $"_numParticles={Count}", "_skipInitialParticles=100" }
@@ -179,6 +179,13 @@ namespace Tests
             }, lines);
             Assert.Equal(500, Traverser.TotalPoints);
             Assert.True(Traverser.IsTraversing);
+
+            // With auto-update off, the traverser keeps its points until RefreshData pulls the new ones.
+            Run(new[] { "CalculateOnlyOnce=false" }, "AttractorPathTraverserMapper", "_attractorProvider=#Attr", "_autoUpdateOnDataChange=false",
+                "@2", ".StrangeAttractorProvider", "_numParticles=500", "@1");
+            Assert.Equal(Count, Traverser.TotalPoints);
+            Get<AttractorPathTraverserMapper>("Attr").RefreshData();
+            Assert.Equal(500, Traverser.TotalPoints);
         }
 
         [Theory]

@@ -81,6 +81,13 @@ namespace UnityEngine
 
         public bool Create()
         {
+            // The GPU can't multisample a 3D or random-write texture, so creation fails.
+            if (antiAliasing > 1 && (enableRandomWrite || dimension == TextureDimension.Tex3D))
+            {
+                Debug.LogError("RenderTexture.Create failed: a 3D or random-write texture can't be multisampled.");
+                return false;
+            }
+
             _created = true;
             return true;
         }

@@ -27,6 +27,7 @@ namespace Assets.Code.General
 
         private Velocity.Code.Util.ParticlePathTraverser _pathTraverser;
         private bool _hasInitialized = false;
+        private bool _isManualRefresh;
 
         private void Awake()
         {
@@ -110,9 +111,9 @@ namespace Assets.Code.General
 
         private void OnAttractorDataCalculated()
         {
-            // This check matters for RefreshData, which can call it directly even when auto-update
-            // is off.
-            if (!_autoUpdateOnDataChange)
+            // With auto-update off only the data-change event is ignored; RefreshData still pulls the
+            // new data.
+            if (!_autoUpdateOnDataChange && !_isManualRefresh)
                 return;
 
             var particlePositions = _attractorProvider.GetParticlePositions();
@@ -141,7 +142,9 @@ namespace Assets.Code.General
 
         public void RefreshData()
         {
+            _isManualRefresh = true;
             OnAttractorDataCalculated();
+            _isManualRefresh = false;
         }
 
         public void ForceRecalculateAttractor()

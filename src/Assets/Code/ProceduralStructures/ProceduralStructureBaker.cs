@@ -51,6 +51,10 @@ namespace Assets.Code.ProceduralStructures
             if (graph == null)
                 return;
 
+            // A graph without width settings bakes with the defaults and these values.
+            if (graph.WidthSettings == null)
+                graph.WidthSettings = new ProceduralBranchWidthSettings();
+
             graph.WidthSettings.MinStructuralRadius = minRadius;
             graph.WidthSettings.MaxStructuralRadius = maxRadius;
             graph.WidthSettings.TipDemand = tipDemand;

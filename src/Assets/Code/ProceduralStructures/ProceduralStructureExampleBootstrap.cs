@@ -38,10 +38,10 @@ namespace Assets.Code.ProceduralStructures
         [SerializeField] private bool _spawnVfxPreview = true;
 
         /// <summary>
-        /// Every spawned object is tracked here so a rebuild can destroy the previous preview
-        /// before creating a new one.
+        /// Every spawned object, mesh and material is tracked here so a rebuild can destroy the
+        /// previous preview before creating a new one.
         /// </summary>
-        private readonly List<GameObject> _spawnedObjects = new();
+        private readonly List<Object> _spawnedObjects = new();
         /// <summary>
         /// Set by QueueRebuild; Update clears it and rebuilds once, so repeated requests within a
         /// frame add nothing.
@@ -184,6 +184,7 @@ namespace Assets.Code.ProceduralStructures
                 name = name + "_Mesh"
             };
             meshFilter.sharedMesh = mesh;
+            _spawnedObjects.Add(mesh);
 
             var meshRenderer = branchObject.AddComponent<MeshRenderer>();
             meshRenderer.sharedMaterial = GetOrCreateMaterial(new Color(0.62f, 0.45f, 0.28f, 1f), true);
@@ -301,8 +302,8 @@ namespace Assets.Code.ProceduralStructures
         }
 
         /// <summary>
-        /// Each call without an override makes a new Material instance, and ClearSpawned never
-        /// destroys these.
+        /// Each call without an override makes a new Material instance, which ClearSpawned
+        /// destroys with the preview.
         /// </summary>
         private Material GetOrCreateMaterial(Color color, bool preferLit)
         {
@@ -323,6 +324,7 @@ namespace Assets.Code.ProceduralStructures
                   Shader.Find("Standard");
 
             var material = new Material(shader);
+            _spawnedObjects.Add(material);
             // HDRP and URP read _BaseColor. Older shaders read _Color.
             if (material.HasProperty("_BaseColor"))
             {

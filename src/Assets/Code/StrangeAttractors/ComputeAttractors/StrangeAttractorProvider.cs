@@ -83,6 +83,12 @@ namespace Assets.Code.StrangeAttractors.ComputeAttractors
         [Button()]
         private void Calculate()
         {
+            // Nothing to calculate until a provider is assigned in the inspector.
+            if (AttractorProvider == null)
+            {
+                return;
+            }
+
             if (CalculateOnlyOnce)
             {
                 if (_isCalculated)

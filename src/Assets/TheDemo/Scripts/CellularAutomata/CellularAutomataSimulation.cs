@@ -140,7 +140,8 @@ namespace Assets.TheDemo.Scripts.CellularAutomata
                     enableRandomWrite = true,
                     dimension = UnityEngine.Rendering.TextureDimension.Tex3D,
                     volumeDepth = _depth,
-                    antiAliasing = 8
+                    // 3D and random-write textures can't be multisampled.
+                    antiAliasing = 1
                 };
                 _resultTexture.Create();
             }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Rendering;
 
 namespace Assets.TheDemo.Scripts.General
 {
@@ -11,10 +12,10 @@ namespace Assets.TheDemo.Scripts.General
     {
         /// <summary>
         /// Fixed buffers. Vertices are valid nodes times ring size, and indices are 6 times ring
-        /// size per connected node. With 8 points per ring, 250000 nodes fill the vertex array.
-        /// Going past it throws.
+        /// size per connected node, so the index array holds 6 times the vertex array. With 8
+        /// points per ring, 250000 nodes fill both. Going past it throws.
         /// </summary>
-        private int[] _indices = new int[5000000];
+        private int[] _indices = new int[12000000];
         private Vector3[] _vertices = new Vector3[2000000];
         /// <summary>
         /// Each node's ring vertex indices, reused across calls.
@@ -103,6 +104,10 @@ namespace Assets.TheDemo.Scripts.General
             }
 
             mesh.Clear();
+            // 16-bit indices address at most 65535 vertices; larger meshes need 32-bit.
+            mesh.indexFormat = _vertexIndex > 65535
+                ? IndexFormat.UInt32
+                : IndexFormat.UInt16;
             mesh.SetVertices(_vertices, 0, _vertexIndex);
             mesh.SetTriangles(_indices, 0, triangleCount, 0, true);
             mesh.RecalculateBounds();

@@ -42,6 +42,16 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
                 Random.Range(_bounds.min.z, _bounds.max.z));
         }
 
+        /// <summary>
+        /// A random point on the bottom face of the bounds.
+        /// </summary>
+        protected virtual Vector3 GetRandomRootPoint()
+        {
+            var point = GetRandomPoint();
+            point.y = _bounds.min.y;
+            return point;
+        }
+
         protected override void GenerateInitialNodes()
         {
             if (_nodes == null)
@@ -61,9 +71,8 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
 
             for (int i = 0; i < _numberOfRootNodes; i++)
             {
-                // Roots use the same random point sampling as attractors, so they can be anywhere
-                // in the box, not only on its bottom.
-                var nodePosition = GetRandomPoint();
+                // Roots are random points on the bottom of the box, as the tooltip says.
+                var nodePosition = GetRandomRootPoint();
                 _nodes.Add(new SCNode(nodePosition, -1, -1));
             }
         }

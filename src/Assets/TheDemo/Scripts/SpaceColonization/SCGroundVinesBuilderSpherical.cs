@@ -17,5 +17,10 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
             // Example: with radius 25, every point lies exactly 25 units from the origin.
             return UnityEngine.Random.onUnitSphere * _radius;
         }
+
+        protected override Vector3 GetRandomRootPoint()
+        {
+            return GetRandomPoint();
+        }
     }
 }

@@ -57,9 +57,9 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
                 // ones.
                 for (var i = 0; i < _numAttractors; i++)
                 {
-                    // Sampled from the instance copy returned by MeshFilter.mesh, not from the
-                    // shared mesh.
-                    var attractorPosition = GetRandomPointOnMeshSurface(meshFilter.mesh,
+                    // Sampled from the shared mesh: MeshFilter.mesh would make an instance copy
+                    // of it for each filter.
+                    var attractorPosition = GetRandomPointOnMeshSurface(mesh,
                         meshFilter.gameObject.transform);
                     _attractors.Add(new SCAttractor(attractorPosition, _attractorInfluenceDistance));
                 }
@@ -75,8 +75,24 @@ namespace Assets.TheDemo.Scripts.SpaceColonization
 
             _nodes.Clear();
 
-            // Every start transform becomes a root at its world position. The array must not be
-            // null.
+            // Without start nodes, the roots are random points on the hierarchy's mesh surfaces.
+            if (_startNodes == null || _startNodes.Length == 0)
+            {
+                // Without a root there are no meshes, as for the attractors.
+                if (_hierarchyRoot == null)
+                    return;
+
+                var meshFilters = _hierarchyRoot.GetComponentsInChildren<MeshFilter>();
+                for (var i = 0; i < _numInitialNodes && meshFilters.Length > 0; i++)
+                {
+                    var meshFilter = meshFilters[UnityEngine.Random.Range(0, meshFilters.Length)];
+                    _nodes.Add(new SCNode(GetRandomPointOnMeshSurface(meshFilter.sharedMesh, meshFilter.transform), -1, -1));
+                }
+
+                return;
+            }
+
+            // Every start transform becomes a root at its world position.
             foreach (var startNode in _startNodes)
             {
                 _nodes.Add(new SCNode(startNode.position, -1, -1));
