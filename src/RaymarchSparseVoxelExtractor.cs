@@ -88,12 +88,14 @@ public class RaymarchSparseVoxelExtractor : MonoBehaviour
     [SerializeField] private MergeAxisOrder _mergeAxisOrder = MergeAxisOrder.XThenYThenZ;
     [Tooltip("Optional parent for generated collider objects.")]
     [SerializeField] private Transform _colliderParent;
+    // Only settings saved under the old names hold values here; a new component has none, so the
+    // migration in OnValidate leaves its budget as it is.
     [HideInInspector]
     [FormerlySerializedAs("_maxColliderChunkCount")]
-    [SerializeField] private int _legacyMaxColliderChunkCount = 512;
+    [SerializeField] private int _legacyMaxColliderChunkCount = 0;
     [HideInInspector]
     [FormerlySerializedAs("_maxCollidersPerChunk")]
-    [SerializeField] private int _legacyMaxCollidersPerChunk = 128;
+    [SerializeField] private int _legacyMaxCollidersPerChunk = 0;
     [SerializeField, HideInInspector] private bool _legacyColliderLimitMigrated = false;
 
     [Header("Last Extract Stats")]

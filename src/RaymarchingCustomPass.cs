@@ -78,7 +78,8 @@ public class RaymarchingCustomPass : CustomPass
     {
         if (createdMaterial != null)
         {
-            Object.Destroy(createdMaterial);
+            // Cleanup also runs in edit mode, where only DestroyImmediate frees the material.
+            Object.DestroyImmediate(createdMaterial);
         }
     }
 }

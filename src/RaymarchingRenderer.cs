@@ -1,6 +1,6 @@
 using UnityEngine;
 
-[CreateAssetMenu(fileName = "RaymarchingRenderer", menuName = "Raymarching/Renderer")]
+[AddComponentMenu("Raymarching/Renderer")]
 public class RaymarchingRenderer : MonoBehaviour
 {
     [Header("Compute Shader")]

@@ -12,6 +12,7 @@ namespace Code.General
         public float Speed = 0.5f;
 
         private DirectionalGlitch _glitchComponent;
+        private MotionHandle _motion;
 
         void Awake()
         {
@@ -25,10 +26,17 @@ namespace Code.General
             _glitchComponent.speed.value = Speed;
             // Every enable rises from 0 to MaxIntensity over one second, then falls back to 0.
             // With MaxIntensity 10, the midpoint gives 5.
-            LMotion.Create(0f, 1f, 1f)
+            _motion = LMotion.Create(0f, 1f, 1f)
                 .WithEase(Ease.InOutSine)
                 .WithLoops(2, LoopType.Yoyo)
                 .Bind(val => _glitchComponent.intensity.value = Mathf.Lerp(0f, MaxIntensity, val));
+        }
+
+        // A motion still running when disabled or destroyed stops, so the next enable's motion is alone.
+        void OnDisable()
+        {
+            if (_motion.IsActive())
+                _motion.Cancel();
         }
     }
 }

@@ -67,7 +67,12 @@ namespace UnityEngine
     public sealed partial class CreateAssetMenuAttribute : Attribute
     {
         public string menuName { get; set; }
-        public string fileName { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed partial class AddComponentMenu : Attribute
+    {
+        public AddComponentMenu(string menuName) { }
     }
 }
 
