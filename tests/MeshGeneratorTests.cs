@@ -139,17 +139,20 @@ namespace Tests
         public void Torus_open_arc_gets_end_caps_and_Scale_stretches_it_with_outward_normals()
         {
             var mesh = Build(0, "TorusSettings.Variant=OpenArc", "TorusSettings.ArcDegrees=180", "Scale=2,1,0.5");
-            // 33 x 33 grid plus one centre vertex and 32 fan triangles per cap.
-            Assert.Equal(1089 + 2, mesh.vertexCount);
+            // 33 x 33 grid; each cap adds a centre, its own 33 rim vertices and 32 fan triangles.
+            Assert.Equal(1089 + 2 * 34, mesh.vertexCount);
             Assert.Equal((2048 + 64) * 3, mesh.triangles.Length);
             Near(new Vector3(2.7f, .35f, .3375f), Extents(mesh), 1e-3f);
-            // The tube lies on the +z side of both open ends, so both caps face -z.
+            // The tube lies on the +z side of both open ends, so both caps face -z, and so do the
+            // normals at all their vertices.
             var v = mesh.vertices;
+            var n = mesh.normals;
             var t = mesh.triangles;
             for (int i = 2048 * 3; i < t.Length; i += 3)
+            {
                 Assert.True(Vector3.Cross(v[t[i + 1]] - v[t[i]], v[t[i + 2]] - v[t[i]]).z < 0f);
-            // The end cap's centre (the last vertex) has the cap's normal.
-            Assert.InRange(NormalDeviation(mesh, 1090), 0f, 3f);
+                Assert.All(new[] { t[i], t[i + 1], t[i + 2] }, j => Assert.True(n[j].z < -.99f, $"normal {n[j]} at {j}"));
+            }
         }
 
         [Theory]
@@ -244,6 +247,13 @@ namespace Tests
             Frames(1);
             Assert.Equal(.5f, Extents(ShapeMesh()).y, 3);
             Assert.True(old == null);
+
+            // A duplicate builds its own mesh and leaves the one its original shows.
+            var original = ShapeMesh();
+            var copy = UnityEngine.Object.Instantiate(GameObject.Find("Shape"), Vector3.zero, Quaternion.identity);
+            Frames(1);
+            Assert.True(original != null);
+            Assert.NotSame(original, copy.GetComponent<MeshFilter>().sharedMesh);
         }
 
         [Fact]

@@ -9,6 +9,16 @@ namespace LitMotion
 
         internal void Add(MotionHandle handle) => handles.Add(handle);
 
+        // Cancels the motions still running; those already ended are skipped.
+        public void Cancel()
+        {
+            foreach (var handle in handles)
+            {
+                if (handle.IsActive()) handle.Cancel();
+            }
+            handles.Clear();
+        }
+
         // Completes the motions still running; those already ended are skipped.
         public void Complete()
         {

@@ -55,6 +55,12 @@ namespace Velocity.MeshGenerator
         [SerializeField, HideInInspector]
         private Mesh _generatedMesh;
         /// <summary>
+        /// The instance that built _generatedMesh. A duplicate copies both, and must not destroy
+        /// the mesh its original still shows.
+        /// </summary>
+        [SerializeField, HideInInspector]
+        private int _generatedMeshOwnerId;
+        /// <summary>
         /// Fingerprint of the inputs at the last build; a rebuild happens only when it differs or
         /// MarkDirty was called.
         /// </summary>
@@ -107,7 +113,7 @@ namespace Velocity.MeshGenerator
 
         private void OnDestroy()
         {
-            if (_generatedMesh == null)
+            if (_generatedMesh == null || _generatedMeshOwnerId != GetInstanceID())
                 return;
 
             // Destroy is not allowed outside play mode, so edit mode needs DestroyImmediate.
@@ -139,10 +145,12 @@ namespace Velocity.MeshGenerator
             // The new mesh is assigned before the old one is destroyed so the filter never points
             // at a destroyed mesh.
             var previousMesh = _generatedMesh;
+            bool ownsPreviousMesh = _generatedMeshOwnerId == GetInstanceID();
             _generatedMesh = mesh;
+            _generatedMeshOwnerId = GetInstanceID();
             meshFilter.sharedMesh = _generatedMesh;
 
-            if (previousMesh != null && previousMesh != _generatedMesh)
+            if (previousMesh != null && previousMesh != _generatedMesh && ownsPreviousMesh)
             {
                 if (Application.isPlaying)
                     Destroy(previousMesh);
@@ -294,6 +302,9 @@ namespace Velocity.MeshGenerator
 
         private static void AppendValue(StringBuilder builder, object value)
         {
+            // A Vector3's own text rounds to two decimals, so its parts are written in full.
+            if (value is Vector3 vector)
+                value = vector.x + ";" + vector.y + ";" + vector.z;
             builder.Append(value != null ? value.ToString() : "null");
             builder.Append('|');
         }

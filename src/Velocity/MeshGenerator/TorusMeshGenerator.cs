@@ -142,15 +142,26 @@ namespace Velocity.MeshGenerator
             data.Vertices.Add(center);
             // The cap's face normal, turned as the fan's winding turns it: away from the tube.
             Vector3 face = Vector3.Cross(data.Vertices[ringStartIndex] - center, data.Vertices[ringStartIndex + 1] - center);
-            data.Normals.Add((endCap ? face : -face).normalized);
+            Vector3 capNormal = (endCap ? face : -face).normalized;
+            data.Normals.Add(capNormal);
             data.Uvs.Add(new Vector2(.5f, .5f));
 
+            // The rim is added again with the cap's normal, so the cap shades flat while the tube
+            // keeps its own normals on the ring.
+            for (int i = 0; i < tubeVertexCount; i++)
+            {
+                data.Vertices.Add(data.Vertices[ringStartIndex + i]);
+                data.Normals.Add(capNormal);
+                data.Uvs.Add(data.Uvs[ringStartIndex + i]);
+            }
+
+            int rimStartIndex = centerIndex + 1;
             for (int tube = 0; tube < tubeVertexCount - 1; tube++)
             {
                 if (endCap)
-                    data.AddTriangle(centerIndex, ringStartIndex + tube, ringStartIndex + tube + 1);
+                    data.AddTriangle(centerIndex, rimStartIndex + tube, rimStartIndex + tube + 1);
                 else
-                    data.AddTriangle(centerIndex, ringStartIndex + tube + 1, ringStartIndex + tube);
+                    data.AddTriangle(centerIndex, rimStartIndex + tube + 1, rimStartIndex + tube);
             }
         }
     }

@@ -28,6 +28,8 @@ namespace UnityEngine
 
         public HideFlags hideFlags { get; set; }
 
+        public int GetInstanceID() => m_InstanceID;
+
         public override string ToString() => $"{name} ({GetType().Name})";
 
         public override bool Equals(object other) => other is Object o ? this == o : other == null && !IsAlive(this);

@@ -23,7 +23,7 @@ namespace Velocity.Demo.ASM26
         private void Update()
         {
             // Duration zero gives a step straight to the target.
-            var t = Mathf.Clamp01((Time.time - StartTime) / Duration);
+            var t = Duration > 0f ? Mathf.Clamp01((Time.time - StartTime) / Duration) : 1f;
             var value = Mathf.Lerp(EmissionIntensityStart, EmissionIntensityTarget, Curve.Evaluate(t));
             VFX.SetFloat("EmissionIntensity", value);
         }

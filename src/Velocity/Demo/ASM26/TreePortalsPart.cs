@@ -8,8 +8,8 @@ namespace Velocity.Demo.ASM26
 {
     /// <summary>
     /// Ramps turbulence on three root effects and three tree effects, then ramps the rotator speed.
-    /// Each enable starts fresh tweens from zero, and nothing here cancels tweens started by an
-    /// earlier enable.
+    /// Each enable starts fresh tweens from zero; disabling or destroying the object cancels the
+    /// tweens still running.
     /// </summary>
     public class TreePortalsPart : MonoBehaviour
     {
@@ -32,6 +32,8 @@ namespace Velocity.Demo.ASM26
         [SerializeField] private RotateConstantlyAroundAxis Rotator;
         [SerializeField] private float RotationSpeedStart;
 
+        private readonly CompositeMotionHandle _motions = new CompositeMotionHandle();
+
         public void OnEnable()
         {
             // Sets the base speed right away, because the rotation tween only starts writing after
@@ -42,30 +44,36 @@ namespace Velocity.Demo.ASM26
             // three roots start at 10, 11 and 12 seconds and reach 0.5 at 15, 16 and 17 seconds.
             LMotion.Create(0f, RootMaxTurbulence, RootTresholdDuration)
                 .WithDelay(InitialDelay)
-                .Bind(x => RootVfx[0].SetFloat("TurbulenceIntensity", x));
+                .Bind(x => RootVfx[0].SetFloat("TurbulenceIntensity", x))
+                .AddTo(_motions);
 
             LMotion.Create(0f, RootMaxTurbulence, RootTresholdDuration)
                 .WithDelay(TimeOffset1 + InitialDelay)
-                .Bind(x => RootVfx[1].SetFloat("TurbulenceIntensity", x));
+                .Bind(x => RootVfx[1].SetFloat("TurbulenceIntensity", x))
+                .AddTo(_motions);
 
             LMotion.Create(0f, RootMaxTurbulence, RootTresholdDuration)
                 .WithDelay(TimeOffset2 + InitialDelay)
-                .Bind(x => RootVfx[2].SetFloat("TurbulenceIntensity", x));
+                .Bind(x => RootVfx[2].SetFloat("TurbulenceIntensity", x))
+                .AddTo(_motions);
 
             // Tree effects use the same offsets plus TreeStartDelay. With the defaults they start
             // at 11.5, 12.5 and 13.5 seconds. RootVfx and TreeVfx must each hold at least three
             // entries.
             LMotion.Create(0f, TreeMaxTurbulence, TreeTresholdDuration)
                 .WithDelay(TreeStartDelay + InitialDelay)
-                .Bind(x => TreeVfx[0].SetFloat("TurbulenceIntensity", x));
+                .Bind(x => TreeVfx[0].SetFloat("TurbulenceIntensity", x))
+                .AddTo(_motions);
 
             LMotion.Create(0f, TreeMaxTurbulence, TreeTresholdDuration)
                 .WithDelay(TimeOffset1 + TreeStartDelay + InitialDelay)
-                .Bind(x => TreeVfx[1].SetFloat("TurbulenceIntensity", x));
+                .Bind(x => TreeVfx[1].SetFloat("TurbulenceIntensity", x))
+                .AddTo(_motions);
 
             LMotion.Create(0f, TreeMaxTurbulence, TreeTresholdDuration)
                 .WithDelay(TimeOffset2 + TreeStartDelay + InitialDelay)
-                .Bind(x => TreeVfx[2].SetFloat("TurbulenceIntensity", x));
+                .Bind(x => TreeVfx[2].SetFloat("TurbulenceIntensity", x))
+                .AddTo(_motions);
 
 
             // Drives a normalized 0..1 value through the curve, so the speed runs from
@@ -73,8 +81,14 @@ namespace Velocity.Demo.ASM26
             // goes from 0 to 200. This delay does not include InitialDelay.
             LMotion.Create(0f, 1f, RotationDuration)
                 .WithDelay(RotationStartDelay)
-                .Bind(x => Rotator.Speed = (RotationSpeedEnd * RotationSpeedCurve.Evaluate(x)) + RotationSpeedStart);
+                .Bind(x => Rotator.Speed = (RotationSpeedEnd * RotationSpeedCurve.Evaluate(x)) + RotationSpeedStart)
+                .AddTo(_motions);
                 
+        }
+
+        public void OnDisable()
+        {
+            _motions.Cancel();
         }
 
     }
