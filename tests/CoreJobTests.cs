@@ -6,7 +6,7 @@ using static Tests.TestScene;
 
 namespace Tests
 {
-    /// <summary>Issue 2's jobs, run from the host as by hand, and the loop / transform rules they rest on.</summary>
+    /// <summary>The jobs, run from the host as by hand, and the loop / transform rules they rest on.</summary>
     public class CoreJobTests
     {
         private static Transform T(string name) => GameObject.Find(name).transform;

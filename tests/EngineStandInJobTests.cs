@@ -12,7 +12,7 @@ using static Tests.TestScene;
 
 namespace Tests
 {
-    /// <summary>Issue 3's jobs (meshes, GPU buffers, physics, audio, timeline, UI, VFX), run from the host as by hand, and the rules they rest on.</summary>
+    /// <summary>The jobs (meshes, GPU buffers, physics, audio, timeline, UI, VFX), run from the host as by hand, and the rules they rest on.</summary>
     public class EngineStandInJobTests
     {
         [Fact]

@@ -12,7 +12,7 @@ using static Tests.TestScene;
 
 namespace Tests
 {
-    /// <summary>Issue 5's jobs (the LitMotion samples and the tweened ASM26 parts) run from the host, and the tween rules they rest on.</summary>
+    /// <summary>The jobs (the LitMotion samples and the tweened ASM26 parts) run from the host, and the tween rules they rest on.</summary>
     public class LitMotionJobTests
     {
         private static GameObject Go(string name) => GameObject.Find(name);

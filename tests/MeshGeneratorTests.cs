@@ -10,7 +10,7 @@ using static Tests.TestScene;
 namespace Tests
 {
     /// <summary>
-    /// Issue 6: RuntimeGeometricMeshGenerator from the host, a test per generator family, the
+    /// RuntimeGeometricMeshGenerator from the host, a test per generator family, the
     /// modifier stack, rebuilds and the error paths.
     /// </summary>
     public class MeshGeneratorTests

@@ -7,7 +7,7 @@ using static Tests.TestScene;
 
 namespace Tests
 {
-    /// <summary>Issue 9's jobs: the glitch and domain-warp drivers, and RecolorizeFullscreen's gradient texture.</summary>
+    /// <summary>The jobs: the glitch and domain-warp drivers, and RecolorizeFullscreen's gradient texture.</summary>
     public class PostProcessEffectTests
     {
         [Fact]

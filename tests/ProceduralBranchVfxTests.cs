@@ -15,7 +15,7 @@ using static Tests.TestScene;
 
 namespace Tests
 {
-    /// <summary>Issue 7's VFX side: data providers, buffer provider and binder, edge samplers and connection builders.</summary>
+    /// <summary>The VFX side: data providers, buffer provider and binder, edge samplers and connection builders.</summary>
     public class ProceduralBranchVfxTests
     {
         /// <summary>Chain 0 -> 1 -> 2 with a second leaf 3 off node 1 (steps 0, 1, 2, 2).</summary>

@@ -13,7 +13,7 @@ using static Tests.TestScene;
 
 namespace Tests
 {
-    /// <summary>Issue 7's tree jobs (bootstrap, graph providers, branch mesh, attractor sources, exporter) and the static rules they rest on.</summary>
+    /// <summary>The tree jobs (bootstrap, graph providers, branch mesh, attractor sources, exporter) and the static rules they rest on.</summary>
     public class ProceduralStructureTests
     {
         private static int Vertices(string gameObject) => Get<MeshFilter>(gameObject).sharedMesh.vertexCount;

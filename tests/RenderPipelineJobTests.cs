@@ -8,7 +8,7 @@ using static Tests.TestScene;
 
 namespace Tests
 {
-    /// <summary>Issue 4's jobs, run from the host as by hand: volume effects, their animators, the custom pass, dynamic resolution.</summary>
+    /// <summary>The jobs, run from the host as by hand: volume effects, their animators, the custom pass, dynamic resolution.</summary>
     public class RenderPipelineJobTests
     {
         private static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;

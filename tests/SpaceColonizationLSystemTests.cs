@@ -12,7 +12,7 @@ using static Tests.TestScene;
 
 namespace Tests
 {
-    /// <summary>Issue 7's space-colonization and L-system jobs, run from the host, and the growth and turtle rules they rest on.</summary>
+    /// <summary>The space-colonization and L-system jobs, run from the host, and the growth and turtle rules they rest on.</summary>
     public class SpaceColonizationLSystemTests
     {
         private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;

@@ -13,7 +13,7 @@ using static Tests.TestScene;
 
 namespace Tests
 {
-    /// <summary>Issue 8's jobs (strange attractor provider, path traverser mapper, LorenzAttractor) run from the host, and the rules they rest on.</summary>
+    /// <summary>The jobs (strange attractor provider, path traverser mapper, LorenzAttractor) run from the host, and the rules they rest on.</summary>
     public class StrangeAttractorTests
     {
         private const int Count = 2000;
