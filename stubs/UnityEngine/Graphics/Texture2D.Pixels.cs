@@ -1,4 +1,4 @@
-// Stand-in for Unity's Texture2D (UnityEngine), the render area's part: pixels set from the CPU (a generated gradient ramp), wrap mode, Apply.
+// Stand-in for Unity's Texture2D (UnityEngine): pixels set from the CPU (a generated gradient ramp), wrap mode, Apply.
 using System.Globalization;
 
 namespace UnityEngine
