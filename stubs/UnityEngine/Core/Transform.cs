@@ -74,8 +74,7 @@ namespace UnityEngine
                 position = worldPosition;
                 if (parent != null)
                 {
-                    var ps = parent.lossyScale;
-                    localScale = Divide(worldScale, ps);
+                    localScale = Divide(worldScale, parent.lossyScale);
                 }
                 else localScale = worldScale;
             }
