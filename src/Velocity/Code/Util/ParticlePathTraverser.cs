@@ -219,8 +219,7 @@ namespace Velocity.Code.Util
 
             if (startIdx < _pathPoints.Count && endIdx >= startIdx)
             {
-                List<Vector3> filteredPoints = _pathPoints.GetRange(startIdx, endIdx - startIdx + 1);
-                _pathPoints = filteredPoints;
+                _pathPoints = _pathPoints.GetRange(startIdx, endIdx - startIdx + 1);
             }
         }
 
