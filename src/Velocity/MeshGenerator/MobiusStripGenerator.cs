@@ -58,9 +58,9 @@ namespace Velocity.MeshGenerator
                     float u = trimColumn ? 0f : (float)column / strip.LengthSegments;
                     // For odd twists the seam column takes v mirrored, e.g. row v = 0.25 joins to
                     // 0.75, so the seam closes without a crossing.
-                    float uvV = trimColumn && bridgeSeamBackside ? 1f - v : v;
+                    float pointV = trimColumn && bridgeSeamBackside ? 1f - v : v;
 
-                    data.Vertices.Add(MobiusPoint(strip, u, uvV, options.Scale));
+                    data.Vertices.Add(MobiusPoint(strip, u, pointV, options.Scale));
                     // UV u still runs to 1 on the seam column so the texture does not wrap back
                     // across the last quad.
                     data.Uvs.Add(new Vector2((float)column / strip.LengthSegments, v));

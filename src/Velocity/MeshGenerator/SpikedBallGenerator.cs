@@ -54,7 +54,7 @@ namespace Velocity.MeshGenerator
         private static MeshData BuildSpikedSphere(SpikedBallSettings ball, MeshGeneratorOptions options, Vector3[] spikeDirections)
         {
             MeshData data = new MeshData();
-            int topRow = ball.LatitudeSegments - 1;
+            int ringCount = ball.LatitudeSegments - 1;
             int ringStride = ball.LongitudeSegments + 1;
 
             // A single top pole vertex is added first; the rings start at index 1.
@@ -78,7 +78,7 @@ namespace Velocity.MeshGenerator
             for (int lon = 0; lon < ball.LongitudeSegments; lon++)
                 data.AddTriangle(0, 1 + lon + 1, 1 + lon);
 
-            for (int ring = 0; ring < topRow - 1; ring++)
+            for (int ring = 0; ring < ringCount - 1; ring++)
             {
                 int rowStart = 1 + ring * ringStride;
                 int nextRowStart = rowStart + ringStride;
@@ -94,7 +94,7 @@ namespace Velocity.MeshGenerator
             }
 
             // Index of the last ring, which the bottom fan joins to the bottom pole.
-            int firstBottomRing = 1 + (topRow - 1) * ringStride;
+            int firstBottomRing = 1 + (ringCount - 1) * ringStride;
             for (int lon = 0; lon < ball.LongitudeSegments; lon++)
                 data.AddTriangle(bottomStart, firstBottomRing + lon, firstBottomRing + lon + 1);
 
