@@ -966,7 +966,7 @@ public class RaymarchSparseVoxelExtractor : MonoBehaviour
         // Occupancy grid is sized to one chunk and indexed by chunk-local coords; every voxel
         // passed in must share the first voxel's chunk, or the local coords land in the wrong
         // cells. Cells are cleared as boxes claim them, so a cell is never in two boxes.
-        var consumed = new bool[safeChunkGridSize.x, safeChunkGridSize.y, safeChunkGridSize.z];
+        var occupancy = new bool[safeChunkGridSize.x, safeChunkGridSize.y, safeChunkGridSize.z];
         var localToWorld = new Dictionary<Vector3Int, Vector3>(chunkVoxels.Count);
         // The chunk key is taken from the first voxel only; callers pass one chunk's voxels, as
         // BuildChunkVoxelMap groups them.
@@ -975,7 +975,7 @@ public class RaymarchSparseVoxelExtractor : MonoBehaviour
         for (var i = 0; i < chunkVoxels.Count; i++)
         {
             var localCoord = ToChunkLocalCoord(chunkVoxels[i].GridCoord, safeChunkGridSize);
-            consumed[localCoord.x, localCoord.y, localCoord.z] = true;
+            occupancy[localCoord.x, localCoord.y, localCoord.z] = true;
             // Box world corners are read from this map, so the stored voxel centers, not a
             // computed grid origin, define the merged box's extent.
             localToWorld[localCoord] = chunkVoxels[i].WorldPosition;
@@ -992,20 +992,20 @@ public class RaymarchSparseVoxelExtractor : MonoBehaviour
                 for (var i2 = 0; i2 < dims[2].Length; i2++)
                 {
                     var start = ComposeLocalFromAxisOrder(dims, i0, i1, i2);
-                    if (!consumed[start.x, start.y, start.z])
+                    if (!occupancy[start.x, start.y, start.z])
                     {
                         continue;
                     }
 
                     // Expansion reads the same array that MarkConsumed clears, so a box can never
                     // grow into cells an earlier box already took.
-                    var extent = ExpandGreedyBox(consumed, start, dims);
+                    var extent = ExpandGreedyBox(occupancy, start, dims);
                     var localMin = start;
                     // Extent counts cells, so max is inclusive: start 2 with extent 3 covers local
                     // cells 2, 3 and 4.
                     var localMax = new Vector3Int(start.x + extent.x - 1, start.y + extent.y - 1, start.z + extent.z - 1);
 
-                    MarkConsumed(consumed, localMin, localMax);
+                    MarkConsumed(occupancy, localMin, localMax);
 
                     // MinWorld and MaxWorld are voxel centers; the caller widens them by half a
                     // cell on each side to get the solid box.
