@@ -1165,10 +1165,7 @@ public class RaymarchSparseVoxelExtractor : MonoBehaviour
             return false;
         }
 
-        var min = start;
-        var max = candidateMax;
-
-        if (!IsAreaFilled(occupancy, min, max))
+        if (!IsAreaFilled(occupancy, start, candidateMax))
         {
             return false;
         }
