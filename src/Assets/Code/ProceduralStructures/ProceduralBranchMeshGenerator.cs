@@ -85,7 +85,7 @@ namespace Assets.Code.ProceduralStructures
             bool[] nodeIsComplete = new bool[graph.Nodes.Count];
             float[] activationByNode = new float[graph.Nodes.Count];
             float[] visibleRadiusByNode = new float[graph.Nodes.Count];
-            int[] completedOutgoingEdgesCount = new int[graph.Nodes.Count];
+            int[] completedIncomingEdgesCount = new int[graph.Nodes.Count];
             int[] outgoingEdgesCount = new int[graph.Nodes.Count];
             float[] visibleMassCache = new float[graph.Nodes.Count];
 
@@ -158,9 +158,9 @@ namespace Assets.Code.ProceduralStructures
                 if (edgeProgress >= FullVisibilityThreshold &&
                     ringStartByNode[edge.EndNodeIndex] >= 0)
                 {
-                    // This counts completed edges arriving at the end node, despite the name. A
+                    // This counts completed edges arriving at the end node. A
                     // node with none gets the inverted cap at its base below.
-                    completedOutgoingEdgesCount[edge.EndNodeIndex]++;
+                    completedIncomingEdgesCount[edge.EndNodeIndex]++;
 
                     StitchRings(
                         startNode,
@@ -234,7 +234,7 @@ namespace Assets.Code.ProceduralStructures
 
                 // No finished incoming edge closes this ring from behind, so an inverted cap
                 // closes it; the root gets this.
-                if (completedOutgoingEdgesCount[nodeIndex] == 0)
+                if (completedIncomingEdgesCount[nodeIndex] == 0)
                 {
                     AddCap(
                         graph.Nodes[nodeIndex],

@@ -96,9 +96,9 @@ namespace Assets.Code.ProceduralStructures
             var components = GetComponents<MonoBehaviour>();
             for (var i = 0; i < components.Length; i++)
             {
-                if (components[i] is IProceduralBranchGraphProvider provider2)
+                if (components[i] is IProceduralBranchGraphProvider componentProvider)
                 {
-                    provider = provider2;
+                    provider = componentProvider;
                     return true;
                 }
             }

@@ -465,13 +465,13 @@ namespace Assets.Code.ProceduralStructures
                 return tipDemand;
             }
 
-            float maxChildDemand = 0f;
+            float childDemandSum = 0f;
             foreach (int childIndex in node.ChildIndices)
             {
-                maxChildDemand += CalculateSupportedDemand(graph, childIndex, cache, tipDemand);
+                childDemandSum += CalculateSupportedDemand(graph, childIndex, cache, tipDemand);
             }
 
-            cache[nodeIndex] = Mathf.Max(tipDemand, maxChildDemand);
+            cache[nodeIndex] = Mathf.Max(tipDemand, childDemandSum);
             return cache[nodeIndex];
         }
 

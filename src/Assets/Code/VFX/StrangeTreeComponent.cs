@@ -21,8 +21,8 @@ namespace Assets.Code.VFX
         {
             // Distance past 5 units, capped at 50 more, mapped to 0..1: at 30 units the bias is
             // (30 - 5) / 50 = 0.5, and at 55 units or beyond it is 1.
-            float castedValue = Mathf.Clamp(Vector3.Distance(Camera.main.transform.position, transform.position) - 5, 0, 50) / 50f;
-            _vfx.SetFloat("TurbulenceBias", castedValue);
+            float turbulenceBias = Mathf.Clamp(Vector3.Distance(Camera.main.transform.position, transform.position) - 5, 0, 50) / 50f;
+            _vfx.SetFloat("TurbulenceBias", turbulenceBias);
         }
     }
 }
