@@ -113,13 +113,13 @@ namespace Assets.TheDemo.Scripts.CellularAutomata
         /// </summary>
         private Vector3Int IndexToXYZ(uint index)
         {
-            int z = (int)(index / (_height * _depth));
+            int x = (int)(index / (_height * _depth));
             int yz = (int)(index % (_height * _depth));
 
             int y = yz / _depth;
-            int x = yz % _depth;
+            int z = yz % _depth;
 
-            return new Vector3Int(x: z, y: y, z: x);
+            return new Vector3Int(x: x, y: y, z: z);
         }
 
         private void ClearBuffer(ComputeBuffer buffer)
