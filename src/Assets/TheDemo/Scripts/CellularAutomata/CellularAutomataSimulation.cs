@@ -66,9 +66,7 @@ namespace Assets.TheDemo.Scripts.CellularAutomata
             int birthMin = Random.Range(minInclusive: 0, maxExclusive: 27);
             int birthMax = Random.Range(minInclusive: birthMin, maxExclusive: 27);
             // Gives 1 to 9 states.
-            int numStates = Random.Range(minInclusive: 1, maxExclusive: 10);
-
-            _numStates = numStates;
+            _numStates = Random.Range(minInclusive: 1, maxExclusive: 10);
 
             _survivalRange = new Vector2Int(x: survivalMin, y: survivalMax);
             _birthRange = new Vector2Int(x: birthMin, y: birthMax);
