@@ -27,7 +27,6 @@ namespace Assets.Code.General
 
         private Velocity.Code.Util.ParticlePathTraverser _pathTraverser;
         private bool _hasInitialized = false;
-        private bool _isManualRefresh;
 
         private void Awake()
         {
@@ -109,13 +108,8 @@ namespace Assets.Code.General
                 Debug.Log($"AttractorPathMapper: Started traversal with {particlePositions.Count} points.");
         }
 
-        private void OnAttractorDataCalculated()
+        public void RefreshData()
         {
-            // With auto-update off only the data-change event is ignored; RefreshData still pulls the
-            // new data.
-            if (!_autoUpdateOnDataChange && !_isManualRefresh)
-                return;
-
             var particlePositions = _attractorProvider.GetParticlePositions();
             if (particlePositions.Count < 2)
             {
@@ -140,11 +134,14 @@ namespace Assets.Code.General
             InitializeAndRun();
         }
 
-        public void RefreshData()
+        private void OnAttractorDataCalculated()
         {
-            _isManualRefresh = true;
-            OnAttractorDataCalculated();
-            _isManualRefresh = false;
+            // With auto-update off only the data-change event is ignored; RefreshData still pulls the
+            // new data.
+            if (!_autoUpdateOnDataChange)
+                return;
+
+            RefreshData();
         }
 
         public void ForceRecalculateAttractor()
